@@ -22,6 +22,13 @@ namespace M2M_RTU_NET
         /// or the struct layout breaks.
         /// </summary>
         public const int MODBUS_DEVICE_MAX_SIZE = 11;
+        /// <summary>
+        /// Stations on one Modbus page, remote modules beside Local IO, and the bytes of one
+        /// module name slot in bModbus_Module_Name.
+        /// </summary>
+        public const int max_station_per_page = 90;
+        public const int MAX_MODBUS_MODULE = 10;
+        public const int MAX_MODBUS_MODULE_SIZE = 24;
 
         //DLL library version
         [DllImport("M2M_RTU.dll")]
@@ -47,7 +54,7 @@ namespace M2M_RTU_NET
             public byte[] bModule_Name;
             public UInt32 uiModule_Name_Len;
             /// <summary>
-            /// 264 is 24 names of MODBUS_DEVICE_MAX_SIZE bytes each.
+            /// 264 is MODBUS_DEVICE_MAX_SIZE names of MAX_MODBUS_MODULE_SIZE bytes each.
             /// </summary>
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 264)]
             public byte[] bModbus_Module_Name;

@@ -17,6 +17,7 @@ namespace DTU_Center
         public const int ERROR = 1;
         public const int WARNING = 2;
         public const int PROTOCOL_ERROR = 3;
+        public enum LogVerbType { Info = NO_ERROR, Error = ERROR, Warning = WARNING, Debug = PROTOCOL_ERROR }
         private static object lockObj = new object();
         public const int LogNumberMax = 1000;
         public const int MaxOutputNum = 250;

@@ -7,6 +7,7 @@ using System.IO;
 using System.Net;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using RTU_EKit_MB_Restful_Service;
 
 namespace DTU_Center
 {
