@@ -580,7 +580,8 @@ namespace RTU_EKit_MB_Restful_Service
         private static void Modbus_DataStoreWriteTo(object sender, DataStoreEventArgs e)
         {
             int sa = e.StartAddress;
-            UInt32 j, k, l, LocationInfo, iRet;
+            UInt32 j, k, l, LocationInfo;
+            int iRet;
             Byte bValue = 0;
             UInt16 usValue = 0;
 

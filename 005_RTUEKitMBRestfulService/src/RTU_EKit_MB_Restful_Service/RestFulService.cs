@@ -32,14 +32,6 @@ namespace RTU_EKit_MB_Restful_Service
     [ServiceContract( Name = "DeviceInfoQueryServices")]
     public interface RestFulDeviceInfoQuery
     {
-        /// <summary>
-        /// "DeviceNum" and "RestfulKey" are literal segments, so WCF prefers those templates over
-        /// the {id} one for those exact paths.
-        /// </summary>
-        [OperationContract]
-        [WebGet(UriTemplate = "DeviceInfoQuery/{id}", BodyStyle = WebMessageBodyStyle.Bare, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-        RestFulGInfo GetInfo(string id);
-
         [OperationContract]
         [WebGet(UriTemplate = "DeviceInfoQuery/DeviceNum", BodyStyle = WebMessageBodyStyle.Bare, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         RestFulGDevNum GetNum();
@@ -47,6 +39,15 @@ namespace RTU_EKit_MB_Restful_Service
         [OperationContract]
         [WebGet(UriTemplate = "DeviceInfoQuery/RestfulKey", BodyStyle = WebMessageBodyStyle.Bare, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         RestFulGKey GetKey();
+
+        /// <summary>
+        /// "DeviceNum" and "RestfulKey" are literal segments declared before this template, so
+        /// those exact paths reach their own methods, also where the first matching template in
+        /// declaration order wins (Mono).
+        /// </summary>
+        [OperationContract]
+        [WebGet(UriTemplate = "DeviceInfoQuery/{id}", BodyStyle = WebMessageBodyStyle.Bare, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+        RestFulGInfo GetInfo(string id);
 
         /// <summary>
         /// Writes arrive as a POSTed JSON body of type RestFulSInfo rather than through the URI.
