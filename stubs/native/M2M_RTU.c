@@ -317,6 +317,7 @@ int _SET_StationID_Total_Info(uint32_t index, uint32_t id, uint32_t mb_num, uint
         memcpy(m->ai_type, ai_type + j * 32, 32);
         memcpy(m->ao_type, ao_type + j * 32, 32);
         m->ai_fmt = ai_fmt[j]; m->ao_fmt = ao_fmt[j];
+        m->valid = 1;
     }
     return NOERROR;
 }
