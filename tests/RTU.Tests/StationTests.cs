@@ -267,3 +267,69 @@ namespace RTU.Tests
         }
     }
 }
+
+namespace RTU.Tests
+{
+    /// <summary>Station packets stored in MariaDB, and the value lists DBActor builds.</summary>
+    public class StationDatabaseTests : IDisposable
+    {
+        private readonly Center center = new Center(true, 2);
+        private readonly Packets packets = new Packets();
+
+        public void Dispose()
+        {
+            center.Dispose();
+            Global.SqlType = "none";
+        }
+
+        [Fact]
+        public void Realtime_WithMySql_AddsRowsAndReplacesTheStationsLastRecord()
+        {
+            Db.ChooseMySql();
+            Db.Execute("DELETE FROM station_data_comm; DELETE FROM station_data_modbus; DELETE FROM station_last_record");
+            using (Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                s.Connect(IPAddress.Loopback, Global.iPort);
+                s.Send(packets.Init());
+                Assert.True(center.WaitFor(() => Global.RTData[0].bConStatus == 1));
+                s.Send(packets.Realtime());
+                Assert.True(center.WaitFor(() => Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_last_record")) == 1));
+                packets.Valid = 0;
+                s.Send(packets.Realtime());
+                Assert.True(center.WaitFor(() => Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_comm")) == 2));
+            }
+            Assert.Equal(4L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_modbus")));
+            Assert.Equal("1,0,1,0,0,0,0,0", Db.Scalar("SELECT di_data FROM station_data_modbus WHERE slave_id = 255 AND is_valid = 1"));
+            Assert.Equal("Bad,Bad,Bad,Bad", Db.Scalar("SELECT do_data FROM station_data_modbus WHERE slave_id = 33 AND is_valid = 0"));
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_last_record")));
+            Assert.Equal("255:Bad,Bad,Bad,Bad,Bad,Bad,Bad,Bad;Bad,Bad,Bad,Bad,Bad,Bad,Bad,Bad;Bad,Bad,Bad,Bad,Bad,Bad,Bad,Bad;Bad,Bad,Bad,Bad,Bad,Bad,Bad,Bad#33:Bad,Bad,Bad,Bad;Bad,Bad,Bad,Bad;Bad,Bad,Bad,Bad;Bad,Bad,Bad,Bad#",
+                Db.Scalar("SELECT io_data FROM station_last_record WHERE station_id = 2"));
+        }
+
+        [Fact]
+        public void ValueLists_BitsWordsCountersAndBad()
+        {
+            MainForm.RTDATA rt = Global.RTData[5];
+            rt.usStationID = 9;
+            rt.bYear = 26; rt.bMonth = 3; rt.bDay = 5; rt.bHour = 7; rt.bMinute = 8; rt.bSecond = 9;
+            MainForm.MBREALTIMEDATA mb = rt.MBData[0];
+            Array.Copy(EventTable.Name("MB_1"), mb.bMBModuleName, 20);
+            mb.bSlaveID = 1; mb.bValid = 1; mb.bDICount = 3; mb.bDOCount = 33; mb.bAICount = 2; mb.bAOCount = 1; mb.bCount = 2;
+            mb.bDIData = new byte[] { 5, 0, 0, 0 };
+            mb.bDOData = new byte[] { 0, 0, 0, 0x80 };
+            mb.bAIData[0] = 0x34; mb.bAIData[1] = 0x12; mb.bAIData[2] = 0xFF; mb.bAIData[3] = 0xFF;
+            mb.bAOData[0] = 1;
+            BitConverter.GetBytes(4294967295u).CopyTo(mb.bCountData, 0);
+            BitConverter.GetBytes(7u).CopyTo(mb.bCountData, 4);
+            DBActor db = new DBActor();
+            string sql = db.getSqlStrModbus(5, 0);
+            Assert.StartsWith("Insert into station_data_modbus values('MB_1',1,1,'1,0,1','" + string.Join(",", Enumerable.Repeat("0", 31)) + ",1,0','4660,65535','1','4294967295,7','9','2026-3-5 7:8:9')", sql);
+            Assert.Equal("1:1,0,1;" + string.Join(",", Enumerable.Repeat("0", 31)) + ",1,0;4660,65535;1#", db.getSqlStrLastModbus(5, 0));
+            mb.bValid = 0;
+            Assert.Contains("'Bad,Bad,Bad'", db.getSqlStrModbus(5, 0));
+            Assert.Contains("'Bad,Bad'", db.getSqlStrModbus(5, 0));
+            mb.bDICount = 0;
+            Assert.StartsWith("1:;", db.getSqlStrLastModbus(5, 0));
+        }
+    }
+}
