@@ -49,8 +49,8 @@ namespace RTU_EKit_MB_Restful_Service
             ginfoR.ModbusName = "null";
             ginfoR.DateTime = "null";
 
-            // Split on ',' with no trimming, so "5, 2" fails to parse and returns the invalid
-            // reply.
+            // Split on ','; each part must parse as a number (UInt32.TryParse allows spaces around
+            // it, so "5, 2" reads as 5 and 2).
             String[] qid = sid.Split(',');
             if (qid.Length!=2) return ginfoR; 
 
