@@ -716,7 +716,7 @@ namespace DTU_Center
                         while (dr.Read())
                         {
                             if (dr.GetString(0) == "station_data_comm" || dr.GetString(0) == "station_data_modbus" || dr.GetString(0) == "station_last_record")
-                                size += Convert.ToSingle(dr.GetString(1));
+                                size += Convert.ToSingle(dr.GetValue(1));
                         }
                         cnn.Close();
                     }

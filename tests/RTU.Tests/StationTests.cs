@@ -296,8 +296,9 @@ namespace RTU.Tests
                 Assert.True(center.WaitFor(() => Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_last_record")) == 1));
                 packets.Valid = 0;
                 s.Send(packets.Realtime());
-                Assert.True(center.WaitFor(() => Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_comm")) == 2));
+                Assert.True(center.WaitFor(() => Convert.ToString(Db.Scalar("SELECT io_data FROM station_last_record")).Contains("Bad")));
             }
+            Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_comm")));
             Assert.Equal(4L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_modbus")));
             Assert.Equal("1,0,1,0,0,0,0,0", Db.Scalar("SELECT di_data FROM station_data_modbus WHERE slave_id = 255 AND is_valid = 1"));
             Assert.Equal("Bad,Bad,Bad,Bad", Db.Scalar("SELECT do_data FROM station_data_modbus WHERE slave_id = 33 AND is_valid = 0"));
