@@ -13,10 +13,7 @@ namespace RTU.Tests
 
         public Proc(string workDir, string command)
         {
-            // The test host blocks or ignores SIGINT; a terminal's programs start with it delivered.
-            string start = "import os, signal, sys; signal.pthread_sigmask(signal.SIG_SETMASK, []); " +
-                "signal.signal(signal.SIGINT, signal.SIG_DFL); os.setsid(); os.execvp('script', ['script', '-qfec', sys.argv[1], '/dev/null'])";
-            ProcessStartInfo psi = new ProcessStartInfo("python3", "-c \"" + start + "\" \"" + command.Replace("\"", "\\\"") + "\"")
+            ProcessStartInfo psi = new ProcessStartInfo("setsid", "script -qfec \"" + command.Replace("\"", "\\\"") + "\" /dev/null")
             {
                 WorkingDirectory = workDir,
                 UseShellExecute = false,
