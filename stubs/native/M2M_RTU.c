@@ -2,7 +2,9 @@
  * It keeps the RTU Center's event table in a file that every process maps (path from the
  * environment variable M2M_RTU_TABLE, default /tmp/m2m_rtu_table.bin): the center's side
  * (SET_*, _SET_*, Set_ConStatus) fills it, the clients' side (GET_*, WRITE_*) reads it and,
- * acting as the station, applies writes to the stored outputs. */
+ * acting as the station, applies writes to the stored outputs. RTU_WakeUpAP starts the RTU Center
+ * program (command from M2M_RTU_CENTER, default this checkout's built 003_DTUCenter under mono),
+ * RTU_CloseAP closes it, and Get_RTUWDT counts the seconds it has run. */
 #include <errno.h>
 #include <fcntl.h>
 #include <signal.h>
@@ -11,6 +13,8 @@
 #include <string.h>
 #include <sys/mman.h>
 #include <sys/types.h>
+#include <sys/wait.h>
+#include <time.h>
 #include <unistd.h>
 
 enum { NOERROR, NOT_CONN, MB_DATA_FAILED, INIT_FAILED, STATIONID_OR_SLAVEID_ERR, NO_GPS, CHANNEL_NUMBER_ERROR };
@@ -41,6 +45,8 @@ typedef struct {
     int32_t center_pid;
     uint32_t total;
     station_t st[MAX_STATION];
+    int32_t ap_pid; /* the center that RTU_WakeUpAP started */
+    int64_t since;  /* when the running center started or set the table up */
 } table_t;
 
 /* The layout of M2M_RTU.OPC_Total_Info. */
@@ -67,13 +73,18 @@ static table_t *table(void)
     return tab;
 }
 
-/* The table counts as set up while the center that set it up is running. */
+static int alive(pid_t pid)
+{
+    if (pid <= 0) return 0;
+    waitpid(pid, NULL, WNOHANG); /* reaps a center that this process started and that has exited */
+    return kill(pid, 0) == 0 || errno != ESRCH;
+}
+
+/* The table counts as set up while the center that set it up, or the one RTU_WakeUpAP started, is running. */
 static table_t *ready(void)
 {
     table_t *t = table();
-    if (!t || t->center_pid == 0) return NULL;
-    if (kill(t->center_pid, 0) != 0 && errno == ESRCH) return NULL;
-    return t;
+    return t && (alive(t->center_pid) || alive(t->ap_pid)) ? t : NULL;
 }
 
 static station_t *station_by_id(table_t *t, uint32_t id)
@@ -279,9 +290,41 @@ int WRITE_Modbus_CountZero_Channel(uint32_t id, const uint8_t *name, uint8_t sla
     return NOERROR;
 }
 
-int Get_RTUWDT(void) { return 0; }
-int RTU_WakeUpAP(int mode) { (void)mode; return 0; }
-uint32_t RTU_CloseAP(void) { return 0; }
+int Get_RTUWDT(void)
+{
+    table_t *t = ready();
+    return t ? (int)(time(NULL) - t->since) : 0;
+}
+
+int RTU_WakeUpAP(int mode)
+{
+    table_t *t = table();
+    const char *cmd = getenv("M2M_RTU_CENTER");
+    (void)mode;
+    if (!t) return INIT_FAILED;
+    if (ready()) return NOERROR;
+    pid_t pid = fork();
+    if (pid < 0) return INIT_FAILED;
+    if (pid == 0) {
+        setsid();
+        for (int fd = 3; fd < 1024; fd++) close(fd);
+        execl("/bin/sh", "sh", "-c", cmd && *cmd ? cmd : "mono \"" CHECKOUT "/003_DTUCenter/bin/Debug/DTU_Center.exe\"", (char *)NULL);
+        _exit(127);
+    }
+    t->ap_pid = pid;
+    t->since = time(NULL);
+    return NOERROR;
+}
+
+uint32_t RTU_CloseAP(void)
+{
+    table_t *t = ready();
+    if (!t) return INIT_FAILED;
+    if (alive(t->center_pid)) kill(t->center_pid, SIGTERM);
+    if (alive(t->ap_pid)) kill(-t->ap_pid, SIGTERM);
+    for (int i = 0; i < 100 && ready(); i++) usleep(50000);
+    return NOERROR;
+}
 
 /* ---- center's side ---- */
 
@@ -289,7 +332,10 @@ int SET_Total_Station_NUM(uint32_t num)
 {
     table_t *t = table();
     if (!t) return INIT_FAILED;
-    if (t->center_pid != getpid()) memset(t, 0, sizeof *t);
+    if (t->center_pid != getpid()) {
+        memset(t, 0, sizeof *t);
+        t->since = time(NULL);
+    }
     t->center_pid = getpid();
     t->total = num > MAX_STATION ? MAX_STATION : num;
     return NOERROR;

@@ -1,7 +1,12 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using M2M_RTU_NET;
+using Microsoft.Win32;
 using RTU_CS_demo;
 using Xunit;
 using static RTU.Tests.EventTable;
@@ -56,10 +61,6 @@ namespace RTU.Tests
             Assert.Contains("\tName = MB_33\n\tsID = 33\n", info);
             Assert.Contains("!!!! cannot get Staintion Information !!!!, Error: 1\n  device type = 1\n  Module Name = ST7", info);
 
-            TestEnv.Call(form, "btnWDT_Click");
-            Assert.Contains("Soft WDT Value = 0", Text("txtInformation"));
-            TestEnv.Call(form, "btnRunRTU_Click");
-            TestEnv.Call(form, "btnCloseRTU_Click");
             TestEnv.Call(form, "Button1_Click");
             Assert.Equal("", Text("txtInformation"));
         }
@@ -77,6 +78,53 @@ namespace RTU.Tests
                 restore();
             }
             Assert.Equal("Initial Fails, Error: 3", Text("txtStatus"));
+        }
+
+        private static int CenterPid()
+        {
+            using (FileStream fs = new FileStream(TestEnv.TablePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                return new BinaryReader(fs).ReadInt32();
+        }
+
+        [Fact]
+        public void RunRTU_StartsOneCenter_WDTRises_CloseRTU_ClosesIt()
+        {
+            string list = Path.Combine(TestEnv.Root, "demo_devices.ini");
+            File.WriteAllText(list, "[ST4]\nMODULE=RTU\nMODULEID=M4\nSTATIONID=4\nDESCRIBE=started by the demo\n");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\LANNOTRA\\RTU_Center"))
+            {
+                key.SetValue("FilePath", list);
+                key.Flush();
+            }
+            WithoutCenter();
+            try
+            {
+                DateTime start = DateTime.Now;
+                TestEnv.Call(form, "btnRunRTU_Click");
+                int center = 0;
+                Assert.True(SpinWait.SpinUntil(() => (center = CenterPid()) != 0, 30000));
+                TestEnv.Call(form, "btnRunRTU_Click");
+                Thread.Sleep(DateTime.Now - start);
+                Assert.Equal(center, CenterPid());
+                TestEnv.Call(form, "btn_start_Click");
+                Assert.Equal("1", Text("txtStationN"));
+                Assert.Contains("Module Name = ST4\n", Text("txtInformation"));
+
+                TestEnv.Call(form, "btnWDT_Click");
+                Thread.Sleep(2000);
+                TestEnv.Call(form, "btnWDT_Click");
+                TestEnv.Call(form, "btnCloseRTU_Click");
+                TestEnv.Call(form, "btn_start_Click");
+                Assert.Equal("Initial Fails, Error: 3", Text("txtStatus"));
+                TestEnv.Call(form, "btnWDT_Click");
+                int[] wdt = Regex.Matches(Text("txtInformation"), @"Soft WDT Value = (\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+                Assert.True(wdt[1] > wdt[0], string.Join(",", wdt));
+                Assert.Equal(0, wdt[2]);
+            }
+            finally
+            {
+                M2M_RTU.RTU_CloseAP();
+            }
         }
 
         [Fact]

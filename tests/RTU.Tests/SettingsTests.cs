@@ -24,6 +24,7 @@ namespace RTU.Tests
         {
             Global.SqlType = "none";
             Global.SqlSizeLimitEnable = false;
+            Global.SqlIpAddrBackup = "";
         }
 
         private static DataBaseSetting Open()
@@ -146,13 +147,13 @@ namespace RTU.Tests
         [Fact]
         public void SizeLimit_TheCentersTimerPurgesTheOldest30Percent()
         {
-            Db.Execute("DELETE FROM station_data_comm; DELETE FROM station_data_modbus;" +
-                "INSERT INTO station_data_comm SELECT 1, '0', 'Ethernet', '2026-01-01' + INTERVAL seq SECOND, 0, 0, REPEAT('x', 2000) FROM seq_1_to_1000;" +
-                "INSERT INTO station_data_modbus SELECT 'm', 1, 1, '', '', '', '', '', 1, '2026-01-01' + INTERVAL seq SECOND FROM seq_1_to_10;" +
-                "ANALYZE TABLE station_data_comm");
             using (Center c = new Center(false))
             {
                 Db.ChooseMySql();
+                Db.Execute("DELETE FROM station_data_comm; DELETE FROM station_data_modbus;" +
+                    "INSERT INTO station_data_comm SELECT 1, '0', 'Ethernet', '2026-01-01' + INTERVAL seq SECOND, 0, 0, REPEAT('x', 2000) FROM seq_1_to_1000;" +
+                    "INSERT INTO station_data_modbus SELECT 'm', 1, 1, '', '', '', '', '', 1, '2026-01-01' + INTERVAL seq SECOND FROM seq_1_to_10;" +
+                    "ANALYZE TABLE station_data_comm");
                 Global.SqlSizeLimitEnable = true;
                 Global.SqlSizeLimit = 1;
                 c.Tick();
