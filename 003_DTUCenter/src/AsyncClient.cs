@@ -12,6 +12,7 @@ namespace DTU_Center
         public Socket Sock;
         public int codec_type;
         public int RTindex;
+        public int iRecvLen;    //bytes of an unfinished packet at the start of socketBuffer
         private DateTime tmStart;
         private const uint Max_Init_Time = 5;
 

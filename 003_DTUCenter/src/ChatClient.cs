@@ -18,10 +18,18 @@ namespace DTU_Center {
         }
 
         public void EndRead(IAsyncResult I) {
-            // Received bytes are discarded; each completed read immediately re-arms the next
-            // receive into the same Data buffer.
-            Sock.EndReceive(I);
-            Sock.BeginReceive(Data, 0, Global.iDataSize, 0, new AsyncCallback(EndRead), null);
+            // Received bytes are discarded; each completed read re-arms the next receive into the
+            // same Data buffer, until the server closes the connection or it fails.
+            int size = 0;
+            try {
+                size = Sock.EndReceive(I);
+            }
+            catch (SocketException) {
+            }
+            if (size > 0)
+                Sock.BeginReceive(Data, 0, Global.iDataSize, 0, new AsyncCallback(EndRead), null);
+            else
+                Sock.Close();
         }
 
         public void Send(string msg) {

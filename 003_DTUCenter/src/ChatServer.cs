@@ -87,6 +87,14 @@ namespace DTU_Center
                     delClient(Global.RTData[i].ptrClient);
                 }
             }
+            //and the clients that never sent an initial packet
+            lock (ClientList)
+            {
+                for (int i = ClientList.Count - 1; i >= 0; --i)
+                {
+                    delClient(ClientList[i]);
+                }
+            }
             try
             {
                 if (ServerSock.Connected)
@@ -147,7 +155,10 @@ namespace DTU_Center
                 isAcceptFlag = false;
                 Sock.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, true);
                 AsyncClient newClient = new AsyncClient(Sock);
-                ClientList.Add(newClient);
+                lock (ClientList)
+                {
+                    ClientList.Add(newClient);
+                }
                 newClient.Sock.BeginReceive(newClient.socketBuffer, 0, 1460, SocketFlags.None,
                     new AsyncCallback(EndRead), newClient);
                 ServerSock.BeginAccept(new AsyncCallback(AcceptCallback), null);
@@ -210,54 +221,64 @@ namespace DTU_Center
                     int Size = hdClient.Sock.EndReceive(Result);
                     if (Size > 0)
                     {
-                        int iRTIndex = -1;
-                        ///////////////////////  Connecting Station Initial Packet
-                        if (hdClient.RTindex < 0)
+                        //A packet may come in pieces or share a read with the next: the bytes of an
+                        //unfinished packet wait at the start of socketBuffer, whole ones are processed in turn.
+                        int iPackLen, iHeld = hdClient.iRecvLen + Size;
+                        while (hdClient.Sock != null && (iPackLen = PacketLength(hdClient.socketBuffer, iHeld)) > 0)
                         {
-                            if (CheckPacketHeader(ref hdClient.socketBuffer, ref Size, ref iRTIndex, strAddr, ref CodecType) == 0 &&
-                                CheckPacketModbusData(hdClient.socketBuffer, Size, ref iRTIndex, strAddr) == 0 &&
-                                Global.RTData[iRTIndex].ptrClient == null)
+                            Size = iPackLen;
+                            int iRTIndex = -1;
+                            ///////////////////////  Connecting Station Initial Packet
+                            if (hdClient.RTindex < 0)
                             {
-                                //Station ID found and the data checked, copy data into array.
-                                Array.Copy(hdClient.socketBuffer, Global.RTData[iRTIndex].bBuffer, Size);
-                                Global.RTData[iRTIndex].bufLen = Size;
-                                Global.RTData[iRTIndex].ptrClient = hdClient;
-                                hdClient.RTindex = iRTIndex;
-                                hdClient.codec_type = CodecType;
+                                if (CheckPacketHeader(ref hdClient.socketBuffer, ref Size, ref iRTIndex, strAddr, ref CodecType) == 0 &&
+                                    CheckPacketModbusData(hdClient.socketBuffer, Size, ref iRTIndex, strAddr) == 0 &&
+                                    Global.RTData[iRTIndex].ptrClient == null)
+                                {
+                                    //Station ID found and the data checked, copy data into array.
+                                    Array.Copy(hdClient.socketBuffer, Global.RTData[iRTIndex].bBuffer, Size);
+                                    Global.RTData[iRTIndex].bufLen = Size;
+                                    Global.RTData[iRTIndex].ptrClient = hdClient;
+                                    hdClient.RTindex = iRTIndex;
+                                    hdClient.codec_type = CodecType;
+                                }
+                                else
+                                {
+                                    LogMessage.addLogMsg("Warning<1-5-1> Init. Packet Error, Delete a unknown client", (int)LogMessage.LogVerbType.Warning);
+                                    delClient(hdClient);
+                                }
                             }
+                            //////////////////////   Normal Packet
                             else
                             {
-                                LogMessage.addLogMsg("Warning<1-5-1> Init. Packet Error, Delete a unknown client", (int)LogMessage.LogVerbType.Warning);
-                                delClient(hdClient);
-                            }
-                        }
-                        //////////////////////   Normal Packet
-                        else
-                        {
-                            if (CheckPacketHeader(ref hdClient.socketBuffer, ref Size, ref iRTIndex, strAddr, ref CodecType) == 0 &&
-                                CheckPacketModbusData(hdClient.socketBuffer, Size, ref iRTIndex, strAddr) == 0)
-                            {
-                                hdClient.codec_type = CodecType;
-                                //Station ID is the same but client one is not legal
-                                if (Global.RTData[iRTIndex].ptrClient == null)
+                                if (CheckPacketHeader(ref hdClient.socketBuffer, ref Size, ref iRTIndex, strAddr, ref CodecType) == 0 &&
+                                    CheckPacketModbusData(hdClient.socketBuffer, Size, ref iRTIndex, strAddr) == 0)
                                 {
-                                    Global.RTData[iRTIndex].ptrClient = hdClient;
-                                }
-                                //Old packet is processed so write the new data into buffer
-                                if (Global.RTData[iRTIndex].bufLen <= 0)
-                                {
-                                    Array.Copy(hdClient.socketBuffer, Global.RTData[iRTIndex].bBuffer, Size);
-                                    Global.RTData[iRTIndex].bufLen = Size;
-                                }
-                                else  //Dispose old packet and then write the new data into buffer
-                                {
-                                    ProcStationBuffer(iRTIndex);
-                                    Array.Copy(hdClient.socketBuffer, Global.RTData[iRTIndex].bBuffer, Size);
-                                    Global.RTData[iRTIndex].bufLen = Size;
+                                    hdClient.codec_type = CodecType;
+                                    //Station ID is the same but client one is not legal
+                                    if (Global.RTData[iRTIndex].ptrClient == null)
+                                    {
+                                        Global.RTData[iRTIndex].ptrClient = hdClient;
+                                    }
+                                    //Old packet is processed so write the new data into buffer
+                                    if (Global.RTData[iRTIndex].bufLen <= 0)
+                                    {
+                                        Array.Copy(hdClient.socketBuffer, Global.RTData[iRTIndex].bBuffer, Size);
+                                        Global.RTData[iRTIndex].bufLen = Size;
+                                    }
+                                    else  //Dispose old packet and then write the new data into buffer
+                                    {
+                                        ProcStationBuffer(iRTIndex);
+                                        Array.Copy(hdClient.socketBuffer, Global.RTData[iRTIndex].bBuffer, Size);
+                                        Global.RTData[iRTIndex].bufLen = Size;
+                                    }
                                 }
                             }
+                            iHeld -= iPackLen;
+                            Array.Copy(hdClient.socketBuffer, iPackLen, hdClient.socketBuffer, 0, iHeld);
                         }
-                        hdClient.Sock.BeginReceive(hdClient.socketBuffer, 0, 1460, SocketFlags.None,
+                        hdClient.iRecvLen = iHeld;
+                        hdClient.Sock.BeginReceive(hdClient.socketBuffer, iHeld, 1460 - iHeld, SocketFlags.None,
                             new AsyncCallback(EndRead), hdClient);
 
                     }
@@ -292,12 +313,17 @@ namespace DTU_Center
                     {
                         LogMessage.addLogMsg("Warning<1-5-3> Unknown Station connection may be broken : " + ex.Message, (int)LogMessage.LogVerbType.Warning);
                     }
-                    delClient(hdClient);
                 }
+                else
+                {
+                    LogMessage.addLogMsg("Warning<1-5-6> : " + ex.Message, (int)LogMessage.LogVerbType.Warning);
+                }
+                delClient(hdClient);
             }
             catch (System.Exception e)
             {
                 LogMessage.addLogMsg("Warning<1-5-4> : " + e.Message, (int)LogMessage.LogVerbType.Warning);
+                delClient(hdClient);
             }
         }
 
@@ -317,8 +343,8 @@ namespace DTU_Center
                 if (hdClient.Sock.Connected)
                 {
                     hdClient.Sock.Shutdown(SocketShutdown.Both);
-                    hdClient.Sock.Close();
                 }
+                hdClient.Sock.Close();
                 hdClient.Sock = null;
                 
 
@@ -340,7 +366,10 @@ namespace DTU_Center
             }
 
 
-            ClientList.Remove(hdClient);
+            lock (ClientList)
+            {
+                ClientList.Remove(hdClient);
+            }
 
             if (Global.iMsgType == 2)
             {
@@ -391,27 +420,30 @@ namespace DTU_Center
                     }
                 }
             }
-            for (i = ClientList.Count - 1; i >= 0; --i)
+            lock (ClientList)
             {
-                try
+                for (i = ClientList.Count - 1; i >= 0; --i)
                 {
-                    if (ClientList[i] == null)
+                    try
                     {
-                        delClient(ClientList[i]);
-                        continue;
+                        if (ClientList[i] == null)
+                        {
+                            delClient(ClientList[i]);
+                            continue;
+                        }
+                        //It's a unknown client and out of timer.
+                        if (ClientList[i].isTimeout() == true)
+                        {
+                            string RemoteEndPoint = ClientList[i].Sock.RemoteEndPoint.ToString();
+                            delClient(ClientList[i]);
+                            LogMessage.addLogMsg("Warning <1-6-2> : Timeout, Close unknown client [no initial packet] :(" + RemoteEndPoint + ")",
+                                                 (int)LogMessage.LogVerbType.Warning);
+                        }
                     }
-                    //It's a unknown client and out of timer.
-                    if (ClientList[i].isTimeout() == true)
+                    catch (System.Exception e)
                     {
-                        string RemoteEndPoint = ClientList[i].Sock.RemoteEndPoint.ToString();
-                        delClient(ClientList[i]);
-                        LogMessage.addLogMsg("Warning <1-6-2> : Timeout, Close unknown client [no initial packet] :(" + RemoteEndPoint + ")",
-                                             (int)LogMessage.LogVerbType.Warning);
+                        LogMessage.addLogMsg("Warning<1-6-3> Client time-out & but del fail " + e.Message, (int)LogMessage.LogVerbType.Warning);
                     }
-                }
-                catch (System.Exception e)
-                {
-                    LogMessage.addLogMsg("Warning<1-6-3> Client time-out & but del fail " + e.Message, (int)LogMessage.LogVerbType.Warning);
                 }
             }
         }
@@ -463,7 +495,14 @@ namespace DTU_Center
         public static void EndSend(IAsyncResult Result)
         {
             Socket Sock = (Socket)Result.AsyncState;
-            Sock.EndSend(Result);
+            try
+            {
+                Sock.EndSend(Result);
+            }
+            catch (System.Exception e)
+            {
+                LogMessage.addLogMsg("Warning<1-5-7> Send fails: " + e.Message, (int)LogMessage.LogVerbType.Warning);
+            }
         }
 
         public static int SearchStationIDIndex(UInt32 uiStationID, int iMode)
@@ -939,6 +978,34 @@ namespace DTU_Center
             return ret;
         }
 
+        //Length of the first packet held in bData, 0 until all of it has come. Plain packets carry it at
+        //offset 21, encrypted ones in their first SMS4 block, plus the fill at offset 15. A length no
+        //packet can have gives all that is held, for the checks to refuse.
+        public static int PacketLength(byte[] bData, int iHeld)
+        {
+            int iLen;
+            bool bSMS4 = (bData[0] == Global.FixSMS4Header[0]);
+            if (iHeld < (bSMS4 ? 32 : 23))
+            {
+                return 0;
+            }
+            if (bSMS4)
+            {
+                byte[] bBlock = new byte[16];
+                Array.Copy(bData, 16, bBlock, 0, 16);
+                iLen = BitConverter.ToUInt16(sms4_decode_data(sms4_key, bBlock), 5) + bData[15];
+            }
+            else
+            {
+                iLen = BitConverter.ToUInt16(bData, 21);
+            }
+            if (iLen < 49 || iLen > bData.Length)
+            {
+                return iHeld;
+            }
+            return (iLen <= iHeld) ? iLen : 0;
+        }
+
         public int CheckPacketHeader(ref byte[] bData, ref int iDataLen, ref int iStaIdIndex, string strAddr, ref int iCDCType)
         {
             int i;
@@ -1085,6 +1152,11 @@ namespace DTU_Center
                 MainForm.MBINITDATATEMP bMBInfoSizeTemp = new MainForm.MBINITDATATEMP();
                 for (int i = 0; i < iMBModuleNum; ++i)
                 {
+                    if (iPacketIndex + Marshal.SizeOf(bMBInfoSizeTemp) > iDataLen)
+                    {
+                        LogMessage.addLogMsg("Error<1-8-6> : The Protocol Error: Modbus Data Length Error (" + strAddr + ")", (int)LogMessage.LogVerbType.Debug);
+                        return CPackErrorCode.LengthError;
+                    }
                     bMBInfoSizeTemp = (MainForm.MBINITDATATEMP)Bytes2StructMB(bData, iPacketIndex);
                     if (bMBInfoSizeTemp.bDICount > 32)
                     {
@@ -1153,6 +1225,11 @@ namespace DTU_Center
                             iPacketIndex += NumOfByte;
                         }
                     }
+                }
+                if (iPacketIndex > iDataLen)
+                {
+                    LogMessage.addLogMsg("Error<1-8-6> : The Protocol Error: Modbus Data Length Error (" + strAddr + ")", (int)LogMessage.LogVerbType.Debug);
+                    return CPackErrorCode.LengthError;
                 }
             }
             else if (usPacketType == 2)
@@ -1444,7 +1521,7 @@ namespace DTU_Center
                         }
                         else if (Global.SqlType == "mysql")  //MySql
                         {
-                            MySql.Data.MySqlClient.MySqlConnection DatabaseCon = new MySql.Data.MySqlClient.MySqlConnection("server=" + Global.SqlIpAddr + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName);
+                            MySql.Data.MySqlClient.MySqlConnection DatabaseCon = new MySql.Data.MySqlClient.MySqlConnection("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName);
                             MySql.Data.MySqlClient.MySqlCommand Cmd = null;
                             try
                             {
@@ -1504,6 +1581,7 @@ namespace DTU_Center
                                 String.IsNullOrWhiteSpace(Global.SqlUserNameBackup) == false)
                             {
                                 DatabaseCon = new MySql.Data.MySqlClient.MySqlConnection("server=" + Global.SqlIpAddrBackup +
+                                                                                        ";port=" + Global.SqlPortNumberBackup +
                                                                                         ";uid=" + Global.SqlUserNameBackup +
                                                                                         ";pwd=" + Global.SqlPassBackup +
                                                                                         ";database=" + Global.SqlDbNameBackup);

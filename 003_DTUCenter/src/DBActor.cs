@@ -41,8 +41,7 @@ namespace DTU_Center
                 }
                 if (sqlType == "mysql")
                 {
-                    // No port is given here, so Connector/NET uses its default port.
-                    connStr = ("server=" + Global.SqlIpAddr + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName);
+                    connStr = ("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName);
                     using (conn = new MySqlConnection(connStr))
                     {
                         conn.Open();
@@ -76,7 +75,7 @@ namespace DTU_Center
                 }
                 if (sqlType == "mysql")
                 {
-                    connStr = ("server=" + Global.SqlIpAddrBackup + ";uid=" + Global.SqlUserNameBackup + ";pwd=" + Global.SqlPassBackup + ";database=" + Global.SqlDbNameBackup);
+                    connStr = ("server=" + Global.SqlIpAddrBackup + ";port=" + Global.SqlPortNumberBackup + ";uid=" + Global.SqlUserNameBackup + ";pwd=" + Global.SqlPassBackup + ";database=" + Global.SqlDbNameBackup);
                     using (conn = new MySqlConnection(connStr))
                     {
                         conn.Open();
@@ -90,17 +89,21 @@ namespace DTU_Center
             }
         }
         /// <summary>
-        /// Runs one statement through the conn field that ConnectDatabase set. Errors are logged
-        /// and not rethrown.
+        /// Runs one statement on the main MySQL database, through a conn of its own, since
+        /// ConnectDatabase closes the one it opens. Errors are logged and not rethrown.
         /// </summary>
         public void InsertDataMySQL(string sqlStr)
         {
             try
             {
                 ConnectDatabase(Global.SqlType);
-                command = this.conn.CreateCommand();
-                command.CommandText = sqlStr;
-                command.ExecuteNonQuery();
+                using (conn = new MySqlConnection("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName))
+                {
+                    conn.Open();
+                    command = this.conn.CreateCommand();
+                    command.CommandText = sqlStr;
+                    command.ExecuteNonQuery();
+                }
             }
             catch (Exception e)
             {
@@ -693,7 +696,7 @@ namespace DTU_Center
             if (Global.SqlType == "mysql")
             {
                 MySqlConnection cnn = null;
-                using (cnn = new MySqlConnection("server=" + Global.SqlIpAddr + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName))
+                using (cnn = new MySqlConnection("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName))
                 {
                     try
                     {
@@ -758,7 +761,7 @@ namespace DTU_Center
             MySqlConnection connection = null;
             // A command timeout of 360 seconds allows for the large DELETE and the OPTIMIZE, which
             // can run far longer than the default.
-            using (connection = new MySqlConnection("server=" + Global.SqlIpAddr + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName + ";default command timeout=360"))
+            using (connection = new MySqlConnection("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName + ";default command timeout=360"))
             {
                 try
                 {
@@ -807,7 +810,8 @@ namespace DTU_Center
             }
         }
         /// <summary>
-        /// The SQL Server form of the 30% purge. There is no OPTIMIZE step here.
+        /// The SQL Server form of the 30% purge, also the oldest rows by date_time. There is no
+        /// OPTIMIZE step here.
         /// </summary>
         public bool deleteMsSQLByPercentage()
         {
@@ -824,14 +828,14 @@ namespace DTU_Center
                     // SQL Server returns COUNT(*) as int, so it is unboxed as int directly. 10
                     // rows give 3.
                     int rowcount = (int)((int)(new SqlCommand(sql, connection).ExecuteScalar()) * 0.3);
-                    sql = "DELETE TOP(" + rowcount.ToString() + ") FROM station_data_comm";
+                    sql = "WITH oldest AS (SELECT TOP(" + rowcount.ToString() + ") * FROM station_data_comm ORDER BY date_time) DELETE FROM oldest";
 
                     cmd.CommandText = sql;
                     cmd.ExecuteNonQuery();
 
                     sql = "SELECT COUNT(*) FROM station_data_modbus";
                     rowcount = (int)((int)(new SqlCommand(sql, connection).ExecuteScalar()) * 0.3);
-                    sql = "DELETE TOP(" + rowcount.ToString() + ") FROM station_data_modbus ";
+                    sql = "WITH oldest AS (SELECT TOP(" + rowcount.ToString() + ") * FROM station_data_modbus ORDER BY date_time) DELETE FROM oldest";
 
                     cmd.CommandText = sql;
                     cmd.ExecuteNonQuery();
@@ -900,8 +904,9 @@ namespace DTU_Center
             return true;
         }
         /// <summary>
-        /// Replays every buffered statement against the main database, then empties the file.
-        /// Returns false only if reading the file fails, for example when it does not exist yet.
+        /// Replays every buffered statement against the main database in one transaction, then
+        /// empties the file. Returns false if reading the file fails, for example when it does not
+        /// exist yet, or if a statement fails; the file is then kept and nothing of it is stored.
         /// </summary>
         public bool bufferDataToSQL()
         {
@@ -943,18 +948,19 @@ namespace DTU_Center
                             {
                                 cnn.Open();
                                 command = cnn.CreateCommand();
+                                command.Transaction = cnn.BeginTransaction();
                                 int length = records.Length;
-                                // Statements run one by one with no transaction. If one fails, the
-                                // ones before it are already committed.
+                                // Statements run one by one in the transaction. If one fails, none
+                                // is committed.
                                 for (int i = 0; i < length; i++)
                                 {
                                     String sqlStr = records[i].ToString();
                                     command.CommandText = sqlStr;
                                     command.ExecuteNonQuery();
                                 }
+                                command.Transaction.Commit();
                                 // The file is emptied only after every statement has succeeded.
-                                // After a failure the whole file stays, so statements that were
-                                // already committed run again on the next call.
+                                // After a failure the whole file stays for the next call.
                                 using (StreamWriter writer = new StreamWriter(sAppURL))
                                 {
                                     writer.Write(String.Empty);
@@ -964,10 +970,12 @@ namespace DTU_Center
                             catch (SqlException ex)
                             {
                                 LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                                return false;
                             }
                             catch (System.Exception ex)
                             {
                                 LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                                return false;
                             }
                         }
                     }
@@ -976,12 +984,13 @@ namespace DTU_Center
                         MySqlConnection connection = null;
 
                         MySqlCommand command = null;
-                        using (connection = new MySqlConnection("server=" + Global.SqlIpAddr + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName))
+                        using (connection = new MySqlConnection("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName))
                         {
                             try
                             {
                                 connection.Open();
                                 command = connection.CreateCommand();
+                                command.Transaction = connection.BeginTransaction();
                                 int length = records.Length;
                                 for (int i = 0; i < length; i++)
                                 {
@@ -989,6 +998,7 @@ namespace DTU_Center
                                     command.CommandText = sqlStr;
                                     command.ExecuteNonQuery();
                                 }
+                                command.Transaction.Commit();
                                 // This truncates the file, keeping it in place for later appends.
                                 using (StreamWriter writer = new StreamWriter(sAppURL))
                                 {
@@ -998,10 +1008,12 @@ namespace DTU_Center
                             catch (MySqlException ex)
                             {
                                 LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                                return false;
                             }
                             catch (System.Exception ex)
                             {
                                 LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                                return false;
                             }
                         }
                     }

@@ -214,8 +214,6 @@ namespace DTU_Center
             {
                 // SQL IP Address setting correct
                 SaveSqlInfo();
-                // SaveSqlInfo above must run before the schema check, because
-                // CheckTableSchemaMsSQL filters on Global.SqlDbName rather than on the text box.
                 if (radioBnDbTypeSql.Checked)
                 {
                     // The "address,port" form sets the port, and DBMSSOCN selects TCP/IP.
@@ -241,14 +239,13 @@ namespace DTU_Center
                     {
                         // The full exception text, stack included, goes to a message box, and
                         // nothing is logged.
+                        conn.Close();
                         MessageBox.Show(ex.ToString());
                     }
                 }
                 else if (radioBnDbTypeMySql.Checked)
                 {
-                    // The port field is not part of this string, so the connector's default port
-                    // is used whatever textPortNumber shows.
-                    string connectionString = "server=" + textIpAddr.Text + ";uid=" + textUserName.Text + ";pwd=" + textPass.Text +
+                    string connectionString = "server=" + textIpAddr.Text + ";port=" + textPortNumber.Text + ";uid=" + textUserName.Text + ";pwd=" + textPass.Text +
                                 ";database=" + textDbName.Text;
 
                     MySqlConnection conMSQ = new MySqlConnection(connectionString);
@@ -266,9 +263,9 @@ namespace DTU_Center
                     }
                     catch (MySqlException ex)
                     {
-                        // Only numbers 0 and 1045 are logged; 1045 is MySQL's access-denied error.
-                        // Any other MySqlException ends here with no message. Other exception
-                        // types are not caught.
+                        // 1045 is MySQL's access-denied error; any other MySqlException is logged
+                        // with its message. Other exception types are not caught.
+                        conMSQ.Close();
                         switch (ex.Number)
                         {
                             case 0:
@@ -276,6 +273,9 @@ namespace DTU_Center
                                 break;
                             case 1045:
                                 LogMessage.addLogMsg("My SQL Connection Error, Please Check SQL Account!!", 1);
+                                break;
+                            default:
+                                LogMessage.addLogMsg("My SQL Connection Error: " + ex.Message, 1);
                                 break;
                         }
                     }
@@ -291,8 +291,6 @@ namespace DTU_Center
 
         private void BnVerifyDbBackup_Click(object sender, EventArgs e)
         {
-            // The backup check uses CheckTableSchemaMsSQL too, which still filters on
-            // Global.SqlDbName, not on the backup name.
             if (IsIP(textIpAddrBackup.Text))
             {
                 // SQL IP Address setting correct
@@ -315,12 +313,13 @@ namespace DTU_Center
                     }
                     catch (Exception ex)
                     {
+                        conn.Close();
                         MessageBox.Show(ex.ToString());
                     }
                 }
                 else if (radioBnDbTypeMySql.Checked)
                 {
-                    string connectionString = "server=" + textIpAddrBackup.Text + ";uid=" + textUserNameBackup.Text + ";pwd=" + textPassBackup.Text +
+                    string connectionString = "server=" + textIpAddrBackup.Text + ";port=" + textPortNumberBackup.Text + ";uid=" + textUserNameBackup.Text + ";pwd=" + textPassBackup.Text +
                                 ";database=" + textDbNameBackup.Text;
 
                     MySqlConnection conMSQ = new MySqlConnection(connectionString);
@@ -337,6 +336,7 @@ namespace DTU_Center
                     }
                     catch (MySqlException ex)
                     {
+                        conMSQ.Close();
                         switch (ex.Number)
                         {
                             case 0:
@@ -344,6 +344,9 @@ namespace DTU_Center
                                 break;
                             case 1045:
                                 LogMessage.addLogMsg("My SQL Connection Error, Please Check SQL Account!!", 1);
+                                break;
+                            default:
+                                LogMessage.addLogMsg("My SQL Connection Error: " + ex.Message, 1);
                                 break;
                         }
                     }
@@ -419,10 +422,9 @@ namespace DTU_Center
             tableNameList.Add("station_data_modbus");
             tableNameList.Add("station_last_record");
 
-            // Restrictions are catalog, owner, table name and table type. The catalog comes from
-            // Global.SqlDbName, not from a parameter, so that field must already hold the name
-            // being checked.
-            string[] restrictions = { Global.SqlDbName, "dbo", null, "BASE TABLE" };
+            // Restrictions are catalog, owner, table name and table type. The catalog is the
+            // connection's own database.
+            string[] restrictions = { cnn.Database, "dbo", null, "BASE TABLE" };
             DataTable schema = cnn.GetSchema("Tables", restrictions);
 
             if (schema.Rows.Count == 0)
@@ -463,9 +465,9 @@ namespace DTU_Center
             tableNameList.Add("station_data_modbus");
             tableNameList.Add("station_last_record");
 
-            // No restrictions are passed, so every table the schema query returns is counted, and
-            // each name is written to the log below.
-            DataTable schema = conn.GetSchema("Tables");
+            // Only the tables of the connection's database (the schema restriction) are counted,
+            // and each name is written to the log below.
+            DataTable schema = conn.GetSchema("Tables", new string[] { null, conn.Database });
 
             if (schema.Rows.Count == 0)
             {
@@ -499,9 +501,8 @@ namespace DTU_Center
         }
 
         /// <summary>
-        /// Plain CREATE TABLE fails if the table already exists. The SqlException then skips every
-        /// later statement, including the index, and is only logged as SQL.1.3. The method returns
-        /// true in every case.
+        /// Creates each table and the index only where it is missing. A SqlException skips every
+        /// later statement and is only logged as SQL.1.3. The method returns true in every case.
         /// </summary>
         protected virtual bool CreateTableMsSQL(SqlConnection cnn)
         {
@@ -510,7 +511,7 @@ namespace DTU_Center
                 SqlCommand myCommand;
 
                 myCommand = new SqlCommand(
-                    "CREATE TABLE station_data_comm ( " +
+                    "IF OBJECT_ID('station_data_comm', 'U') IS NULL CREATE TABLE station_data_comm ( " +
                     "station_id int NOT NULL, " +
                     "priority varchar(8) NOT NULL, " +
                     "connect_interface varchar(8) NOT NULL, " +
@@ -524,7 +525,7 @@ namespace DTU_Center
 
                 
                 myCommand = new SqlCommand(
-                                    "CREATE TABLE station_data_modbus ( "+
+                                    "IF OBJECT_ID('station_data_modbus', 'U') IS NULL CREATE TABLE station_data_modbus ( "+
                                     "modbus_name varchar(160) NOT NULL, "+
                                     "slave_id int NOT NULL, "+
                                     "is_valid int NOT NULL, "+
@@ -541,7 +542,7 @@ namespace DTU_Center
                 // The UNIQUE constraint on station_id keeps one row per station. The index created
                 // next covers the same column.
                 myCommand = new SqlCommand(
-                                    "CREATE TABLE station_last_record ( " +
+                                    "IF OBJECT_ID('station_last_record', 'U') IS NULL CREATE TABLE station_last_record ( " +
                                     "station_id  int NOT NULL, " +
                                     "gps_data text, " +
                                     "io_data  text NOT NULL, " +
@@ -551,7 +552,7 @@ namespace DTU_Center
                 myCommand.Dispose();
 
                 myCommand = new SqlCommand(
-                                    "CREATE INDEX IDX_LAST_RECORD ON station_last_record(station_id);", cnn);
+                                    "IF NOT EXISTS (SELECT * FROM sys.indexes WHERE name = 'IDX_LAST_RECORD') CREATE INDEX IDX_LAST_RECORD ON station_last_record(station_id);", cnn);
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
             }

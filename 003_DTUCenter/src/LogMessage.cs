@@ -86,54 +86,54 @@ namespace DTU_Center
             }
             
             logList.Clear();
-            for (int i = 0; i < MaxOutputNum; i++)
+            // The writers hold the same lock, so ptr_in, ptr_out and the arrays are read as one.
+            lock (lockObj)
             {
-                // Stops when the buffer is empty.
-                if (ptr_out == ptr_in)
-                    break; //在O ~ ptr_in沒有其他的記錄中斷
-                ListViewItem item = new ListViewItem(new string[] { logTime[ptr_out], logMsg[ptr_out] });
-                item.Tag = logType[ptr_out];
-                //依error訊息改變背景顏色
-                if (logType[ptr_out] == 1)
+                for (int i = 0; i < MaxOutputNum; i++)
                 {
-                    item.BackColor = Color.Red;
-                    logList.Add(item);
-                }
-                else if (logType[ptr_out] == 2)
-                    item.BackColor = Color.LightPink;
-                else if (logType[ptr_out] == 3)
-                    item.BackColor = Color.LightBlue;
-                else
+                    // Stops when the buffer is empty.
+                    if (ptr_out == ptr_in)
+                        break; //在O ~ ptr_in沒有其他的記錄中斷
+                    ListViewItem item = new ListViewItem(new string[] { logTime[ptr_out], logMsg[ptr_out] });
+                    item.Tag = logType[ptr_out];
+                    //依error訊息改變背景顏色
+                    if (logType[ptr_out] == 1)
+                        item.BackColor = Color.Red;
+                    else if (logType[ptr_out] == 2)
+                        item.BackColor = Color.LightPink;
+                    else if (logType[ptr_out] == 3)
+                        item.BackColor = Color.LightBlue;
                     logList.Add(item);
 
-                //log file把message存進log檔裡，並且一行一行寫入
-                try
-                {
-                    logFile.Write(logTime[ptr_out]+ "   ");
-                    // Every non-zero type is written to the file as "Err".
-                    if (logType[ptr_out] != 0)
+                    //log file把message存進log檔裡，並且一行一行寫入
+                    try
                     {
-                        logFile.Write("Err  ");
+                        logFile.Write(logTime[ptr_out]+ "   ");
+                        // Every non-zero type is written to the file as "Err".
+                        if (logType[ptr_out] != 0)
+                        {
+                            logFile.Write("Err  ");
+                        }
+                        else
+                        {
+                            logFile.Write("OK   ");
+                        }
+                        logFile.WriteLine(logMsg[ptr_out]);
                     }
-                    else
+                    catch
                     {
-                        logFile.Write("OK   ");
-                    }
-                    logFile.WriteLine(logMsg[ptr_out]);
-                }
-                catch
-                {
                     
-                }
+                    }
 
                 
-                // The entry counts as consumed whether or not it was listed or written.
-                ptr_out++;
+                    // The entry counts as consumed whether or not it was listed or written.
+                    ptr_out++;
                 
-                //判斷指標是不是指到最後一行
-                if (ptr_out >= LogNumberMax) //從log尾端由輸出指標輸出log訊息
-                {
-                    ptr_out = 0;
+                    //判斷指標是不是指到最後一行
+                    if (ptr_out >= LogNumberMax) //從log尾端由輸出指標輸出log訊息
+                    {
+                        ptr_out = 0;
+                    }
                 }
             }
 

@@ -34,10 +34,8 @@ namespace DTU_Center
                     fileList = contents.Split(separator2, StringSplitOptions.RemoveEmptyEntries);
                     string val;
 
-                    if (fileList.Length < 2)
-                        return;
-                    if (!fileList[0].Equals("[RemoteFileAccess_CONFIG]"))
-                        return;
+                    if (fileList.Length < 2 || !fileList[0].Equals("[RemoteFileAccess_CONFIG]"))
+                        fileList = new string[0];
                     int numline = fileList.Length;
 
                     for (int i = 1; i < numline; i++)
@@ -262,16 +260,17 @@ namespace DTU_Center
                             str_device.aliasName = s.Substring(1, s.Length - 2);
                             if (fileList[i + 2].StartsWith("MODULEID=") && fileList[i + 3].StartsWith("STATIONID=") && fileList[i + 4].StartsWith("DESCRIBE="))
                             {
+                                str_device.szModule = fileList[i + 1].Split(VarSeparator)[1];
                                 str_device.szModuleID = fileList[i + 2].Split(VarSeparator)[1];
                                 str_device.szStationID = fileList[i + 3].Split(VarSeparator)[1];
                                 str_device.szDescribe = fileList[i + 4].Split(VarSeparator)[1];
-                                Global.strStoreDeviceList.Add(str_device);
 
-                                if (Global.strStoreDeviceList.Count > Global.uiDeviceNum)
+                                if (Global.strStoreDeviceList.Count >= Global.uiDeviceNum)
                                 {
                                     LogMessage.addLogMsg("Error<2-8-4> : Device number is over Maximum (Max. = " + Global.uiDeviceNum + ")", 1);
                                     break;
                                 }
+                                Global.strStoreDeviceList.Add(str_device);
                             }
                         }
                     }
@@ -570,9 +569,10 @@ namespace DTU_Center
             byte[] buff = new byte[buffLength];
             int contentLen;
             FileStream fs = fi.OpenRead();
+            Stream stream = null;
             try
             {
-                Stream stream = ftpWebRequest.GetRequestStream();
+                stream = ftpWebRequest.GetRequestStream();
                 contentLen = fs.Read(buff, 0, buffLength);
                 while (contentLen != 0)
                 {
@@ -589,21 +589,27 @@ namespace DTU_Center
             }
             finally
             {
+                if (stream != null)
+                    stream.Close();
                 fs.Close();
             }
         }
 
         private void FTPDownload(string fileName)
         {
+            FileStream outputStream = null;
+            FtpWebResponse response = null;
+            Stream stream = null;
             try
             {
-                FileStream outputStream = new FileStream(fileName, FileMode.Create);
                 FtpWebRequest ftpWebRequest = (FtpWebRequest)WebRequest.Create(new Uri(@"ftp://" + URL_TB.Text + "/" + fileName));
                 ftpWebRequest.Method = WebRequestMethods.Ftp.DownloadFile;
                 ftpWebRequest.UseBinary = true;
                 ftpWebRequest.Credentials = new NetworkCredential(NAME_TB.Text, Password_TB.Text);
-                FtpWebResponse response = (FtpWebResponse)ftpWebRequest.GetResponse();
-                Stream stream = response.GetResponseStream();
+                response = (FtpWebResponse)ftpWebRequest.GetResponse();
+                stream = response.GetResponseStream();
+                //the local file is replaced only once the server sends it
+                outputStream = new FileStream(fileName, FileMode.Create);
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -624,6 +630,15 @@ namespace DTU_Center
             catch (Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show(ex.Message, "FTP Download");
+            }
+            finally
+            {
+                if (stream != null)
+                    stream.Close();
+                if (outputStream != null)
+                    outputStream.Close();
+                if (response != null)
+                    response.Close();
             }
         }
     }

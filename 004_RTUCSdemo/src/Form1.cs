@@ -181,15 +181,14 @@ namespace RTU_CS_demo
             if (rtn == 0) txtIOData.AppendText("DI ch0 =" + (di_ch0).ToString() + "\n"); else txtIOData.AppendText("DI ch0 =" + (di_ch0).ToString() +", Error=" + rtn.ToString() +  "\n");
             rtn = M2M_RTU.GET_Modbus_DI(stationN, mb_name, mb_id, ref di);
             // The binary string has no leading zeros, so a mask of 5 prints as "101".
-            // Convert.ToInt32 throws OverflowException for a mask above int.MaxValue.
-            str = Convert.ToString(Convert.ToInt32(di), 2);
+            str = Convert.ToString((long)di, 2);
             if (rtn == 0) txtIOData.AppendText("DIs =" + str + "\n"); else txtIOData.AppendText("DIs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
             if (rtn == 0) txtIOData.AppendText("DO ch0 =" + do_ch0.ToString() + "\n"); else txtIOData.AppendText("DO ch0 =" + do_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
             // di is reused here to receive the DO bit mask.
             rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id, ref di);
-            str = Convert.ToString(Convert.ToInt32(di), 2);
+            str = Convert.ToString((long)di, 2);
             if (rtn == 0) txtIOData.AppendText("DOs =" + str + "\n"); else txtIOData.AppendText("DOs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_Counter_Channel(stationN, mb_name, mb_id, 0, ref count_ch0);
@@ -239,10 +238,11 @@ namespace RTU_CS_demo
             byte[] mb_name = System.Text.Encoding.Default.GetBytes("Local IO");
 
             byte do_ch0 = 0;
-            M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
+            int rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
+            if (rtn != 0) { MessageBox.Show("fails to read DO"); return; }
             // Only an exact 0 becomes 1; any nonzero value becomes 0.
             if (do_ch0 == 0) do_ch0 = 1; else do_ch0 = 0;   //inverse
-            int rtn=M2M_RTU.WRITE_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, do_ch0);
+            rtn=M2M_RTU.WRITE_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, do_ch0);
             // A return of 0 is reported before the station applies the value, so an immediate read
             // may still show the old state.
             if (rtn == 0) MessageBox.Show("success to write DO as " + do_ch0.ToString() + "\nthe DO status will change later, because GPRS is slow...");
@@ -262,6 +262,7 @@ namespace RTU_CS_demo
 
             byte tp = 0; byte rg = 0;
             int rtn = M2M_RTU.GET_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref ao_u16);
+            if (rtn != 0) { MessageBox.Show("fails to read AO_0"); return; }
             // Only an exact 0 becomes 1; any other value, such as 5, becomes 0.
             if (ao_u16 == 0) ao_u16 = 1; else ao_u16 = 0;   
             rtn = M2M_RTU.WRITE_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ao_u16);
@@ -302,14 +303,14 @@ namespace RTU_CS_demo
             rtn = M2M_RTU.GET_Modbus_DI_Channel(stationN, mb_name, mb_id, 0, ref di_ch0);
             if (rtn == 0) txtRemoteIOData.AppendText("DI ch0 =" + (di_ch0).ToString() + "\n"); else txtRemoteIOData.AppendText("DI ch0 =" + (di_ch0).ToString() + ", Error=" + rtn.ToString() + "\n");
             rtn = M2M_RTU.GET_Modbus_DI(stationN, mb_name, mb_id, ref di);
-            str = Convert.ToString(Convert.ToInt32(di), 2);
+            str = Convert.ToString((long)di, 2);
             if (rtn == 0) txtRemoteIOData.AppendText("DIs =" + str + "\n"); else txtRemoteIOData.AppendText("DIs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
             if (rtn == 0) txtRemoteIOData.AppendText("DO ch0 =" + do_ch0.ToString() + "\n"); else txtRemoteIOData.AppendText("DO ch0 =" + do_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
             // di is reused here to receive the DO bit mask.
             rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id, ref di);
-            str = Convert.ToString(Convert.ToInt32(di), 2);
+            str = Convert.ToString((long)di, 2);
             if (rtn == 0) txtRemoteIOData.AppendText("DOs =" + str + "\n"); else txtRemoteIOData.AppendText("DOs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_Counter_Channel(stationN, mb_name, mb_id, 0, ref count_ch0);
@@ -345,9 +346,10 @@ namespace RTU_CS_demo
             byte[] mb_name = System.Text.Encoding.Default.GetBytes(mb_name0);
 
             byte do_ch0 = 0;
-            M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
+            int rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
+            if (rtn != 0) { MessageBox.Show("fails to read DO"); return; }
             if (do_ch0 == 0) do_ch0 = 1; else do_ch0 = 0;   //inverse
-            int rtn = M2M_RTU.WRITE_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, do_ch0);
+            rtn = M2M_RTU.WRITE_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, do_ch0);
             if (rtn == 0) MessageBox.Show("success to write DO as " + do_ch0.ToString() + "\nthe DO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write DO");
 
@@ -366,11 +368,12 @@ namespace RTU_CS_demo
 
             //get DOs from 0 ~ 6
             ulong do_date=0;
-            M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id,ref do_date);
+            int rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id,ref do_date);
+            if (rtn != 0) { MessageBox.Show("fails to read DO"); return; }
             // The whole DO mask is stepped as one binary number: 0b011 becomes 0b100, so repeated
             // clicks walk through the output patterns.
             do_date++;
-            int rtn = M2M_RTU.WRITE_Modbus_DO(stationN, mb_name, mb_id, do_date);
+            rtn = M2M_RTU.WRITE_Modbus_DO(stationN, mb_name, mb_id, do_date);
             if (rtn == 0) MessageBox.Show("success to write DO as " + do_date.ToString() + "\nthe DO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write DO");
 
@@ -390,6 +393,7 @@ namespace RTU_CS_demo
 
             byte tp = 0, rg = 0;
             int rtn = M2M_RTU.GET_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref ao_u16);
+            if (rtn != 0) { MessageBox.Show("fails to read AO_0"); return; }
             // ushort arithmetic wraps, so 65535 becomes 0.
             ao_u16++;
             rtn = M2M_RTU.WRITE_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ao_u16);

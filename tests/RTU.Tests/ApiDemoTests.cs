@@ -137,6 +137,23 @@ namespace RTU.Tests
         }
 
         [Fact]
+        public void Reads_ShowAMaskWithItsHighestChannelSet()
+        {
+            Module local = M(255, "Local IO", 32, 1), remote = M(33, "MB_33", 32);
+            Station(0, 2, true, local, remote);
+            Values(2, local, 0x80000005, 0x80000003, new ushort[] { 1 }, new ushort[] { 2 }, new uint[] { 3 });
+            Values(2, remote, 0x80000001, 0x80000000, new ushort[] { 4 }, new ushort[] { 5 }, new uint[] { 6 });
+            TestEnv.Call(form, "btnRead_Click");
+            TestEnv.Call(form, "btnReadRemote_Click");
+            Assert.Contains("DIs =10000000000000000000000000000101\n", Text("txtIOData"));
+            Assert.Contains("DOs =10000000000000000000000000000011\nCounter ch0 =3\n", Text("txtIOData"));
+            Assert.Contains("AO ch0 :2\nGPS :", Text("txtIOData"));
+            Assert.Contains("DIs =10000000000000000000000000000001\n", Text("txtRemoteIOData"));
+            Assert.Contains("DOs =10000000000000000000000000000000\nCounter ch0 =6\n", Text("txtRemoteIOData"));
+            Assert.EndsWith("AO ch0 :5\n----------\n", Text("txtRemoteIOData"));
+        }
+
+        [Fact]
         public void LocalIO_Writes_AreSeenByTheNextRead()
         {
             var dialogs = TestEnv.AnswerDialogs(() =>

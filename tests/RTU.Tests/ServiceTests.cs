@@ -95,6 +95,9 @@ namespace RTU.Tests
                 Set("DOCH", 0, "1", sid: 7, mid: 255), Set("DOCH", 0, "1", mid: 34)
             })
                 Assert.Equal("failed", service.SetInfo(bad).Status);
+            vc2net._SET_Modbus_DO(2, Name("MB_33"), 33, 0, BitConverter.GetBytes(3u));
+            Assert.Equal("failed", service.SetInfo(Set("DO", 0, "1")).Status);
+            vc2net._SET_Modbus_DI(2, Name("MB_33"), 33, 1, BitConverter.GetBytes(1u));
             ulong dout = 0;
             M2M_RTU.GET_Modbus_DO(2, mb33, 33, ref dout);
             Assert.Equal(3ul, dout);

@@ -237,6 +237,7 @@ namespace RTU.Tests
             }
             Assert.Equal(10001, Global.iPort);
             Assert.Equal(new[] { "2", "5" }, Global.strStoreDeviceList.Select(d => d.szStationID));
+            Assert.Equal(new[] { "RTU", "RTU" }, Global.strStoreDeviceList.Select(d => d.szModule));
             Assert.Contains("STATIONID=5", File.ReadAllText(center.DeviceFile));
             Assert.Equal("502", new IniManager("\\rtu_ekit_configure.ini").ReadIniFile("MODBUS", "Port", ""));
             uint n = 0;
@@ -254,6 +255,11 @@ namespace RTU.Tests
                 Assert.Single(shown);
                 Assert.StartsWith("FTP Upload: ", shown[0]);
                 Assert.NotEqual("FTP Upload: Upload Sucess.", shown[0]);
+
+                File.WriteAllText(RemoteConf, "[M2M RTU Center_CONFIG]\n");
+                shown = TestEnv.AnswerDialogs(() => TestEnv.Call(dlg, "Download_BTN_Click"));
+                Assert.NotEqual("FTP Download: Download Sucess.", Assert.Single(shown));
+                Assert.Equal("[M2M RTU Center_CONFIG]\n", File.ReadAllText(RemoteConf));
             }
         }
 

@@ -126,6 +126,7 @@ namespace RTU.Tests
                 (null, b => { b[3] = 0x30; return Packets.WithCrc(b); }, "Error<1-7-0> : The Protocol Error: Packet Header Error"),
                 (p => p.Modules.AddRange(Enumerable.Repeat(EventTable.M(1, "M", 1), 10)), null, "Error<1-7-13> : The Protocol Error: Modbus Device Number>11"),
                 (p => p.Modules[1] = EventTable.M(33, "MB_33", 33), null, "Error<1-8-1> : The Protocol Error: DI Number Error"),
+                (null, b => { b[36] = 11; return Packets.WithCrc(b); }, "Error<1-8-6> : The Protocol Error: Modbus Data Length Error"),
             })
             {
                 Packets p = new Packets();
@@ -141,6 +142,26 @@ namespace RTU.Tests
                 int error = log.LastIndexOf(bad.error);
                 Assert.True(error >= 0, bad.error);
                 Assert.Contains("Warning<1-5-1> Init. Packet Error, Delete a unknown client", log.Substring(error));
+            }
+            Global.iMsgType = 1;
+            center.Tick();
+            Assert.Contains(center.ListLines(), l => l.Contains("Error<1-8-6>"));
+            Assert.Contains(center.ListLines(), l => l.Contains("Warning<1-5-1>"));
+        }
+
+        [Fact]
+        public void PacketsSplitAcrossOrSharingReads_AreEachRead()
+        {
+            byte[] init = packets.Init();
+            using (Socket s = Connect())
+            {
+                s.Send(init.Take(30).ToArray());
+                center.WaitFor(() => false, 300);
+                s.Send(init.Skip(30).ToArray());
+                Assert.True(center.WaitFor(() => Global.RTData[0].bConStatus == 1), "split init packet not read");
+                packets.DI = 6;
+                s.Send(packets.Heartbeat().Concat(packets.Realtime()).ToArray());
+                Assert.True(center.WaitFor(() => Read(2, "Local IO", 255, out ulong di) == 0 && di == 6), "second packet of a read lost");
             }
         }
 
@@ -331,6 +352,25 @@ namespace RTU.Tests
             Assert.Contains("'Bad,Bad'", db.getSqlStrModbus(5, 0));
             mb.bDICount = 0;
             Assert.StartsWith("1:;", db.getSqlStrLastModbus(5, 0));
+        }
+
+        [Fact]
+        public void InsertAndBufferedStatements_ReachMySql_AFailingReplayStoresNone()
+        {
+            Db.ChooseMySql();
+            Db.Execute("DELETE FROM station_data_comm");
+            DBActor db = new DBActor();
+            string insert = "Insert into station_data_comm values('6','1','GPRS','2026-1-2 3:4:5',0,0,'')";
+            db.InsertDataMySQL(insert);
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_comm WHERE station_id = 6")));
+
+            File.WriteAllText("bufferData\\bufferData.ini", insert + "\n" + "Insert into no_such_table values(1)\n");
+            Assert.False(db.bufferDataToSQL());
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_comm WHERE station_id = 6")));
+            File.WriteAllText("bufferData\\bufferData.ini", insert + "\n");
+            Assert.True(db.bufferDataToSQL());
+            Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM station_data_comm WHERE station_id = 6")));
+            Assert.Equal("", File.ReadAllText("bufferData\\bufferData.ini"));
         }
     }
 }

@@ -135,7 +135,7 @@ namespace RTU_EKit_MB_Restful_Service
             TargetAddressList = host.AddressList;
             for (i = 0; i < TargetAddressList.Length; i++)
             {
-                if (!TargetAddressList[(int)i].IsIPv6LinkLocal)
+                if (TargetAddressList[(int)i].AddressFamily == AddressFamily.InterNetwork)
                 {
                     ipIdx = i;
                     break;
@@ -213,7 +213,7 @@ namespace RTU_EKit_MB_Restful_Service
                 webserviceHost = new WebServiceHost(restfulservice, new Uri("http://" + listener_ip + ":" + Web_Service_Port + "/"));
                 webserviceHost.Open();
             }
-            catch (SocketException socketException)
+            catch (Exception socketException) when (socketException is SocketException || socketException is CommunicationException)
             {
                 logmsg = "[ERROR]";
                 logmsg += "\r\nCreate Web Service Exception: " + socketException.ToString();
@@ -640,6 +640,8 @@ namespace RTU_EKit_MB_Restful_Service
                                                                                            cstation[j].station_info.mod[l].Slave_ID,
                                                                                            (byte)z,
                                                                                            usValue);
+                                                    if (iRet != 0)
+                                                        Log("[ERROR]\r\nWRITE_Modbus_AO_Channel Failed !! Error code = " + iRet);
                                                     break;
                                                 }
                                             }
@@ -686,6 +688,8 @@ namespace RTU_EKit_MB_Restful_Service
                                                                                            cstation[j].station_info.mod[l].Slave_ID,
                                                                                            (byte)z,
                                                                                            bValue);
+                                                    if (iRet != 0)
+                                                        Log("[ERROR]\r\nWRITE_Modbus_DO_Channel Failed !! Error code = " + iRet);
                                                     break;
                                                 }
                                             }
@@ -699,6 +703,7 @@ namespace RTU_EKit_MB_Restful_Service
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                Log("[ERROR]\r\nModbus write Exception: " + ex.ToString());
             }
         }
     }

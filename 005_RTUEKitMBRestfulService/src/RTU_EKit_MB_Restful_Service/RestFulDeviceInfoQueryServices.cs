@@ -453,8 +453,12 @@ namespace RTU_EKit_MB_Restful_Service
 
                     // The current outputs are read first so that a full-word write changes only
                     // the bits at Offset..Offset+n-1; for Offset 2 and "1,0" bit 2 is set and bit
-                    // 3 cleared.
-                    M2M_RTU.GET_Modbus_DO((UInt32)info.SID, name_byte, (byte)info.MID, ref DOStatus);
+                    // 3 cleared. Without them nothing is written.
+                    rc = M2M_RTU.GET_Modbus_DO((UInt32)info.SID, name_byte, (byte)info.MID, ref DOStatus);
+                    if (rc != 0)
+                    {
+                        return sinfoR;
+                    }
 
                     for (i=0; i<DOValueStr.Length; i++)
                     {
