@@ -1,4 +1,4 @@
-// Stand-in for the NModbus4 API that 005 uses (no Modbus package is served here): a small
+// Stand-in for the NModbus4 API that the Modbus/RESTful service uses (no Modbus package is served here): a small
 // Modbus TCP slave with a default data store, only the members the service calls.
 using System;
 using System.Collections.Generic;

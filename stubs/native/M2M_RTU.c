@@ -3,7 +3,7 @@
  * environment variable M2M_RTU_TABLE, default /tmp/m2m_rtu_table.bin): the center's side
  * (SET_*, _SET_*, Set_ConStatus) fills it, the clients' side (GET_*, WRITE_*) reads it and,
  * acting as the station, applies writes to the stored outputs. RTU_WakeUpAP starts the RTU Center
- * program (command from M2M_RTU_CENTER, default this checkout's built 003_DTUCenter under mono),
+ * program (command from M2M_RTU_CENTER, default this checkout's built DTU_Center under mono),
  * RTU_CloseAP closes it, and Get_RTUWDT counts the seconds it has run. */
 #include <errno.h>
 #include <fcntl.h>
@@ -308,7 +308,7 @@ int RTU_WakeUpAP(int mode)
     if (pid == 0) {
         setsid();
         for (int fd = 3; fd < 1024; fd++) close(fd);
-        execl("/bin/sh", "sh", "-c", cmd && *cmd ? cmd : "mono \"" CHECKOUT "/003_DTUCenter/bin/Debug/DTU_Center.exe\"", (char *)NULL);
+        execl("/bin/sh", "sh", "-c", cmd && *cmd ? cmd : "mono \"" CHECKOUT "/DTU_Center/bin/Debug/DTU_Center.exe\"", (char *)NULL);
         _exit(127);
     }
     t->ap_pid = pid;

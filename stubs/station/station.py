@@ -124,7 +124,7 @@ def main():
     p.add_argument('--interval', type=float, default=1.0, help='seconds between packets')
     p.add_argument('--hold', type=float, default=0, help='seconds to keep the connection open at the end')
     p.add_argument('--encrypt', action='store_true', help='SMS4-encrypt the packets')
-    p.add_argument('--sms4-lib', default=os.path.join(here, '..', '..', '003_DTUCenter', 'bin', 'Debug', 'libSMS4_DLL.so'))
+    p.add_argument('--sms4-lib', default=os.path.join(here, '..', '..', 'DTU_Center', 'bin', 'Debug', 'libSMS4_DLL.so'))
     args = p.parse_args()
     if not args.modules:
         args.modules = [parse_module('255:Local IO:8:8:2:2:2')]

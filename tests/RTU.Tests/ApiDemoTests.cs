@@ -13,7 +13,7 @@ using static RTU.Tests.EventTable;
 
 namespace RTU.Tests
 {
-    /// <summary>The RTU API demo (004) through Form1's handlers, over the API library (001).</summary>
+    /// <summary>The RTU API demo through Form1's handlers, over the RTU API library.</summary>
     public class ApiDemoTests : IDisposable
     {
         private readonly Form1 form = new Form1();

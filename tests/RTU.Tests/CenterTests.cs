@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RTU.Tests
 {
-    /// <summary>The RTU Center's main window (003) as the program runs it.</summary>
+    /// <summary>The RTU Center's main window as the program runs it.</summary>
     public class CenterTests
     {
         [Fact]

@@ -5,10 +5,10 @@ using Xunit;
 
 namespace RTU.Tests
 {
-    /// <summary>The database server launcher (002) run in terminals, as its users run it.</summary>
+    /// <summary>The database server launcher run in terminals, as its users run it.</summary>
     public class LauncherTests
     {
-        private static readonly string Launcher = "mono \"" + Path.Combine(TestEnv.RepoDir, "002_mysqldLuncher", "bin", "Debug", "mysqldLuncher.exe") + "\"";
+        private static readonly string Launcher = "mono \"" + Path.Combine(TestEnv.RepoDir, "mysqldLuncher", "bin", "Debug", "mysqldLuncher.exe") + "\"";
         private readonly string dir = Path.Combine(TestEnv.Root, "launcher");
 
         public LauncherTests()

@@ -12,7 +12,7 @@ using static RTU.Tests.EventTable;
 
 namespace RTU.Tests
 {
-    /// <summary>The Modbus/RESTful service (005) over the event table the center fills.</summary>
+    /// <summary>The Modbus/RESTful service over the event table the center fills.</summary>
     public class ServiceTests
     {
         private static readonly Module Local = M(255, "Local IO", 8, 1);

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace RTU.Tests
 {
-    /// <summary>Stations served by the RTU Center (003): ChatServer as MainForm runs it.</summary>
+    /// <summary>Stations served by the RTU Center: ChatServer as MainForm runs it.</summary>
     public class StationTests : IDisposable
     {
         private readonly Center center = new Center(true, 2, 3);
