@@ -36,7 +36,7 @@ namespace DTU_Center
                     using (cnn = new SqlConnection(connStr))
                     {
                         cnn.Open();
-                        LogMessage.addLogMsg("MS SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("MS SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
                     }
                 }
                 if (sqlType == "mysql")
@@ -45,7 +45,7 @@ namespace DTU_Center
                     using (conn = new MySqlConnection(connStr))
                     {
                         conn.Open();
-                        LogMessage.addLogMsg("My SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("My SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
                     }
                 }
             }
@@ -53,7 +53,7 @@ namespace DTU_Center
             {
                 // Failures are only logged. Callers cannot tell from the return value whether the
                 // connection succeeded.
-                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
             }
         }
         /// <summary>
@@ -70,7 +70,7 @@ namespace DTU_Center
                     using (cnn = new SqlConnection(connStr))
                     {
                         cnn.Open();
-                        LogMessage.addLogMsg("MS SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("MS SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
                     }
                 }
                 if (sqlType == "mysql")
@@ -79,13 +79,13 @@ namespace DTU_Center
                     using (conn = new MySqlConnection(connStr))
                     {
                         conn.Open();
-                        LogMessage.addLogMsg("My SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("My SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
                     }
                 }
             }
             catch (System.Exception ex)
             {
-                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
             }
         }
         /// <summary>
@@ -107,7 +107,7 @@ namespace DTU_Center
             }
             catch (Exception e)
             {
-                LogMessage.addLogMsg("My SQL Error: " + e.ToString(), 1);
+                LogMessage.addLogMsg("My SQL Error: " + e.ToString(), (int)LogMessage.LogVerbType.Error);
             }
         }
         public void CloseConnect()
@@ -222,7 +222,7 @@ namespace DTU_Center
                 // Bytes 0 to 3 are packed little-endian into one 32-bit bit field. The L on the
                 // last mask keeps bit 31 from turning the value negative. For example, bytes 05 00
                 // 00 00 with bDICount 3 give "1,0,1". Bits at positions 32 and above read as 0.
-                temp = (long)
+                temp =
                     ((Global.RTData[StaIndex].MBData[mb_n].bDIData[0] & 255) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDIData[1] << 8) & 65280) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDIData[2] << 16) & 16711680) +
@@ -258,7 +258,7 @@ namespace DTU_Center
             if (bDOCount > 0)
             {
                 // Digital outputs use the same 4-byte little-endian bit field as the inputs.
-                temp = (long)(
+                temp = (
                     ((Global.RTData[StaIndex].MBData[mb_n].bDOData[0] & 255) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDOData[1] << 8) & 65280) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDOData[2] << 16) & 16711680) +
@@ -297,16 +297,14 @@ namespace DTU_Center
                 {
                     // Each analog channel takes 2 bytes, low byte first, so it ranges from 0 to
                     // 65535 and is never negative. For example, bytes 34 12 give 4660.
-                    temp = (long)
+                    temp =
                         ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2] & 255) +
                         ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2 + 1] << 8) & 65280));
                     if (i == 0)
                     {
                         if (bValid != 0)
                         {
-                            // Formatting as hex and parsing it back with base 16 gives the same
-                            // number as temp itself.
-                            bAIData = ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAIData = temp.ToString();
                         }
                         else
                         {
@@ -317,7 +315,7 @@ namespace DTU_Center
                     {
                         if (bValid != 0)
                         {
-                            bAIData = bAIData + "," + ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAIData = bAIData + "," + temp.ToString();
                         }
                         else
                         {
@@ -332,7 +330,7 @@ namespace DTU_Center
                 for (i = 0; i < bAOCount; i++)
                 {
                     // Analog outputs use the same 2-byte little-endian layout as the inputs.
-                    temp = (long)
+                    temp =
                         ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2] & 255) +
                         ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2 + 1] << 8) & 65280));
 
@@ -340,22 +338,22 @@ namespace DTU_Center
                     {
                         if (bValid != 0)
                         {
-                            bAOData = ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAOData = temp.ToString();
                         }
                         else
                         {
-                            bAOData = ("Bad");
+                            bAOData = "Bad";
                         }
                     }
                     else
                     {
                         if (bValid != 0)
                         {
-                            bAOData = bAOData + "," + ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAOData = bAOData + "," + temp.ToString();
                         }
                         else
                         {
-                            bAOData = bAOData + "," + ("Bad");
+                            bAOData = bAOData + "," + "Bad";
                         }
                     }
                 }
@@ -376,22 +374,22 @@ namespace DTU_Center
                     {
                         if (bValid != 0)
                         {
-                            bCountData = (((temp)).ToString());
+                            bCountData = temp.ToString();
                         }
                         else
                         {
-                            bCountData = ("Bad");
+                            bCountData = "Bad";
                         }
                     }
                     else
                     {
                         if (bValid != 0)
                         {
-                            bCountData = bCountData + "," + ((temp).ToString());
+                            bCountData = bCountData + "," + temp.ToString();
                         }
                         else
                         {
-                            bCountData = bCountData + "," + ("Bad");
+                            bCountData = bCountData + "," + "Bad";
                         }
                     }
                 }
@@ -490,7 +488,7 @@ namespace DTU_Center
 
             if (bDICount > 0)
             {
-                temp = (long)
+                temp =
                     ((Global.RTData[StaIndex].MBData[mb_n].bDIData[0] & 255) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDIData[1] << 8) & 65280) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDIData[2] << 16) & 16711680) +
@@ -524,7 +522,7 @@ namespace DTU_Center
             }
             if (bDOCount > 0)
             {
-                temp = (long)(
+                temp = (
                     ((Global.RTData[StaIndex].MBData[mb_n].bDOData[0] & 255) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDOData[1] << 8) & 65280) +
                     ((Global.RTData[StaIndex].MBData[mb_n].bDOData[2] << 16) & 16711680) +
@@ -561,14 +559,14 @@ namespace DTU_Center
                 bAIData = null;
                 for (i = 0; i < bAICount; i++)
                 {
-                    temp = (long)
+                    temp =
                         ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2] & 255) +
                         ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2 + 1] << 8) & 65280));
                     if (i == 0)
                     {
                         if (bValid != 0)
                         {
-                            bAIData = ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAIData = temp.ToString();
                         }
                         else
                         {
@@ -579,7 +577,7 @@ namespace DTU_Center
                     {
                         if (bValid != 0)
                         {
-                            bAIData = bAIData + "," + ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAIData = bAIData + "," + temp.ToString();
                         }
                         else
                         {
@@ -593,7 +591,7 @@ namespace DTU_Center
                 bAOData = null;
                 for (i = 0; i < bAOCount; i++)
                 {
-                    temp = (long)
+                    temp =
                         ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2] & 255) +
                         ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2 + 1] << 8) & 65280));
 
@@ -601,22 +599,22 @@ namespace DTU_Center
                     {
                         if (bValid != 0)
                         {
-                            bAOData = ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAOData = temp.ToString();
                         }
                         else
                         {
-                            bAOData = ("Bad");
+                            bAOData = "Bad";
                         }
                     }
                     else
                     {
                         if (bValid != 0)
                         {
-                            bAOData = bAOData + "," + ((System.Convert.ToInt32(temp.ToString("X"), 16)).ToString());
+                            bAOData = bAOData + "," + temp.ToString();
                         }
                         else
                         {
-                            bAOData = bAOData + "," + ("Bad");
+                            bAOData = bAOData + "," + "Bad";
                         }
                     }
                 }
@@ -680,7 +678,7 @@ namespace DTU_Center
                         {
                             Global.SqlIfDisconnected = true;
                         }
-                        LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                        LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                     }
                     catch (System.Exception ex)
                     {
@@ -689,7 +687,7 @@ namespace DTU_Center
                         {
                             Global.SqlIfDisconnected = true;
                         }
-                        LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                        LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                     }
                 }
             }
@@ -701,7 +699,6 @@ namespace DTU_Center
                     try
                     {
                         cnn.Open();
-                        cnn.CreateCommand();
                         // The schema name is passed as a parameter. Size is data plus index
                         // length, rounded to 2 decimal places in MB.
                         String sql = "SELECT table_name AS `Table`,round(((data_length + index_length) / 1024 / 1024), 2) `Size in MB` FROM information_schema.TABLES WHERE table_schema = @schema AND (table_name = 'station_data_comm' OR table_name = 'station_data_modbus' OR table_name = 'station_last_record')";
@@ -713,7 +710,7 @@ namespace DTU_Center
 
                         if (!dr.HasRows)
                         {
-                            LogMessage.addLogMsg("No data.", 0);
+                            LogMessage.addLogMsg("No data.", (int)LogMessage.LogVerbType.Info);
                         }
 
                         while (dr.Read())
@@ -730,7 +727,7 @@ namespace DTU_Center
                         {
                             Global.SqlIfDisconnected = true;
                         }
-                        LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                        LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                         return false;
                     }
                     catch (System.Exception ex)
@@ -740,7 +737,7 @@ namespace DTU_Center
                         {
                             Global.SqlIfDisconnected = true;
                         }
-                        LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                        LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                         return false;
                     }
                 }
@@ -799,12 +796,12 @@ namespace DTU_Center
                 }
                 catch (MySql.Data.MySqlClient.MySqlException ex)
                 {
-                    LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                    LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                     return false;
                 }
                 catch (System.Exception ex)
                 {
-                    LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                    LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                     return false;
                 }
             }
@@ -845,12 +842,12 @@ namespace DTU_Center
                 }
                 catch (SqlException ex)
                 {
-                    LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                    LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                     return false;
                 }
                 catch (System.Exception ex)
                 {
-                    LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                    LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                     return false;
                 }
             }
@@ -867,26 +864,26 @@ namespace DTU_Center
         public bool storeBufferDataToFile(string bufferData)
         {
 
-            string sAppURL;
+            string strFilePath;
             StreamWriter srbufferData = null;
             // The third argument "-1" is the value returned when the value is missing. A null
             // result means the key itself is missing.
-            string sAppUR = (string)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\LANNOTRA\\RTU_Center\\Path", "Path", "-1");
-            if (sAppUR == null || sAppUR == "-1")
-                sAppURL = @"bufferData\";
+            string strPath = (string)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\LANNOTRA\\RTU_Center\\Path", "Path", "-1");
+            if (strPath == null || strPath == "-1")
+                strFilePath = @"bufferData\";
             else
-                sAppURL = sAppUR + @"\bufferData\";
+                strFilePath = strPath + @"\bufferData\";
             try
             {
-                Directory.CreateDirectory(sAppURL);
+                Directory.CreateDirectory(strFilePath);
                 // true opens the file in append mode, so earlier buffered statements are kept.
                 // AutoFlush writes each line straight to disk.
-                srbufferData = new StreamWriter(sAppURL + @"\bufferData.ini", true);
+                srbufferData = new StreamWriter(strFilePath + @"\bufferData.ini", true);
                 srbufferData.AutoFlush = true;
             }
             catch
             {
-                LogMessage.addLogMsg("Error : Write Buffer Data Error...", 1);
+                LogMessage.addLogMsg("Error : Write Buffer Data Error...", (int)LogMessage.LogVerbType.Error);
                 return false;
             }
             // A statement that contains a line break would be split into separate records when it
@@ -898,7 +895,7 @@ namespace DTU_Center
             }
             catch
             {
-                LogMessage.addLogMsg("Warning : Close Buffer Data File Error", 2);
+                LogMessage.addLogMsg("Warning : Close Buffer Data File Error", (int)LogMessage.LogVerbType.Warning);
                 return false;
             }
             return true;
@@ -910,23 +907,22 @@ namespace DTU_Center
         /// </summary>
         public bool bufferDataToSQL()
         {
-            DateTime dt = new DateTime(1, 1, 1, 1, 1, 1, 1);
-            dt = DateTime.Now;
+            DateTime dt = DateTime.Now;
             // "hh" is a 12-hour clock, so 14:05 is logged as 02.
-            LogMessage.addLogMsg("Start Time:" + dt.ToString("yyyy-MM-dd hh:mm:ss fff"), 0);
-            string sAppURL;
+            LogMessage.addLogMsg("Start Time:" + dt.ToString("yyyy-MM-dd hh:mm:ss fff"), (int)LogMessage.LogVerbType.Info);
+            string strFilePath;
 
-            string sAppUR = (string)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\LANNOTRA\\RTU_Center\\Path", "Path", "-1");
-            if (sAppUR == null || sAppUR == "-1")
-                sAppURL = @"bufferData\bufferData.ini";
+            string strPath = (string)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\LANNOTRA\\RTU_Center\\Path", "Path", "-1");
+            if (strPath == null || strPath == "-1")
+                strFilePath = @"bufferData\bufferData.ini";
             else
-                sAppURL = sAppUR + @"\bufferData\bufferData.ini";
+                strFilePath = strPath + @"\bufferData\bufferData.ini";
             string allBufferData = null;
             string[] records = null;
             char[] charSeparators = new char[] { '\r', '\n' };
             try
             {
-                StreamReader txtFile = new StreamReader(sAppURL);
+                StreamReader txtFile = new StreamReader(strFilePath);
                 allBufferData = txtFile.ReadToEnd();
                 txtFile.Close();
                 // Splitting on CR and LF and dropping empty entries turns each non-blank line into
@@ -934,7 +930,7 @@ namespace DTU_Center
                 records = allBufferData.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
                 if (records.Length < 1)
                 {
-                    LogMessage.addLogMsg("No Data to Re-submit...", 0);
+                    LogMessage.addLogMsg("No Data to Re-submit...", (int)LogMessage.LogVerbType.Info);
                 }
                 else
                 {
@@ -954,14 +950,14 @@ namespace DTU_Center
                                 // is committed.
                                 for (int i = 0; i < length; i++)
                                 {
-                                    String sqlStr = records[i].ToString();
+                                    String sqlStr = records[i];
                                     command.CommandText = sqlStr;
                                     command.ExecuteNonQuery();
                                 }
                                 command.Transaction.Commit();
                                 // The file is emptied only after every statement has succeeded.
                                 // After a failure the whole file stays for the next call.
-                                using (StreamWriter writer = new StreamWriter(sAppURL))
+                                using (StreamWriter writer = new StreamWriter(strFilePath))
                                 {
                                     writer.Write(String.Empty);
                                 }
@@ -969,12 +965,12 @@ namespace DTU_Center
 
                             catch (SqlException ex)
                             {
-                                LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                                LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                                 return false;
                             }
                             catch (System.Exception ex)
                             {
-                                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                                 return false;
                             }
                         }
@@ -994,39 +990,39 @@ namespace DTU_Center
                                 int length = records.Length;
                                 for (int i = 0; i < length; i++)
                                 {
-                                    String sqlStr = records[i].ToString();
+                                    String sqlStr = records[i];
                                     command.CommandText = sqlStr;
                                     command.ExecuteNonQuery();
                                 }
                                 command.Transaction.Commit();
                                 // This truncates the file, keeping it in place for later appends.
-                                using (StreamWriter writer = new StreamWriter(sAppURL))
+                                using (StreamWriter writer = new StreamWriter(strFilePath))
                                 {
                                     writer.Write(String.Empty);
                                 }
                             }
                             catch (MySqlException ex)
                             {
-                                LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), 1);
+                                LogMessage.addLogMsg("Error Code: " + ex.Number.ToString() + " : " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                                 return false;
                             }
                             catch (System.Exception ex)
                             {
-                                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), 1);
+                                LogMessage.addLogMsg("SQL Error: " + ex.ToString(), (int)LogMessage.LogVerbType.Error);
                                 return false;
                             }
                         }
                     }
                 }
                 dt = DateTime.Now;
-                LogMessage.addLogMsg("End Time:" + dt.ToString("yyyy-MM-dd hh:mm:ss fff"), 0);
+                LogMessage.addLogMsg("End Time:" + dt.ToString("yyyy-MM-dd hh:mm:ss fff"), (int)LogMessage.LogVerbType.Info);
                 return true;
             }
             catch
             {
                 // Failures inside the database blocks are caught there. Only file read errors
                 // reach this handler.
-                LogMessage.addLogMsg("Error : Re-submit Data Error ", 2);
+                LogMessage.addLogMsg("Error : Re-submit Data Error ", (int)LogMessage.LogVerbType.Warning);
                 return false;
             }
         }

@@ -224,7 +224,7 @@ namespace DTU_Center
                     try
                     {
                         conn.Open();
-                        LogMessage.addLogMsg("MS SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("MS SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
                         
                         CheckTableSchemaMsSQL(conn);
 
@@ -252,7 +252,7 @@ namespace DTU_Center
                     try
                     {
                         conMSQ.Open();
-                        LogMessage.addLogMsg("My SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("My SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
 
                         CheckTableSchemaMySQL(conMSQ);
 
@@ -269,13 +269,13 @@ namespace DTU_Center
                         switch (ex.Number)
                         {
                             case 0:
-                                LogMessage.addLogMsg("My SQL Connection Error!!", 1);
+                                LogMessage.addLogMsg("My SQL Connection Error!!", (int)LogMessage.LogVerbType.Error);
                                 break;
                             case 1045:
-                                LogMessage.addLogMsg("My SQL Connection Error, Please Check SQL Account!!", 1);
+                                LogMessage.addLogMsg("My SQL Connection Error, Please Check SQL Account!!", (int)LogMessage.LogVerbType.Error);
                                 break;
                             default:
-                                LogMessage.addLogMsg("My SQL Connection Error: " + ex.Message, 1);
+                                LogMessage.addLogMsg("My SQL Connection Error: " + ex.Message, (int)LogMessage.LogVerbType.Error);
                                 break;
                         }
                     }
@@ -284,7 +284,7 @@ namespace DTU_Center
             else
             {
                 // SQL IP Address setting incorrect
-                LogMessage.addLogMsg("SQL IP Address Error, Please Check It!!", 2);
+                LogMessage.addLogMsg("SQL IP Address Error, Please Check It!!", (int)LogMessage.LogVerbType.Warning);
                 return;
             }
         }
@@ -304,7 +304,7 @@ namespace DTU_Center
                     try
                     {
                         conn.Open();
-                        LogMessage.addLogMsg("MS SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("MS SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
                         
                         CheckTableSchemaMsSQL(conn);
 
@@ -326,7 +326,7 @@ namespace DTU_Center
                     try
                     {
                         conMSQ.Open();
-                        LogMessage.addLogMsg("My SQL Connection Success!!", 0);
+                        LogMessage.addLogMsg("My SQL Connection Success!!", (int)LogMessage.LogVerbType.Info);
 
                         CheckTableSchemaMySQL(conMSQ);
 
@@ -340,13 +340,13 @@ namespace DTU_Center
                         switch (ex.Number)
                         {
                             case 0:
-                                LogMessage.addLogMsg("My SQL Connection Error!!", 1);
+                                LogMessage.addLogMsg("My SQL Connection Error!!", (int)LogMessage.LogVerbType.Error);
                                 break;
                             case 1045:
-                                LogMessage.addLogMsg("My SQL Connection Error, Please Check SQL Account!!", 1);
+                                LogMessage.addLogMsg("My SQL Connection Error, Please Check SQL Account!!", (int)LogMessage.LogVerbType.Error);
                                 break;
                             default:
-                                LogMessage.addLogMsg("My SQL Connection Error: " + ex.Message, 1);
+                                LogMessage.addLogMsg("My SQL Connection Error: " + ex.Message, (int)LogMessage.LogVerbType.Error);
                                 break;
                         }
                     }
@@ -355,7 +355,7 @@ namespace DTU_Center
             else
             {
                 // SQL IP Address setting incorrect
-                LogMessage.addLogMsg("SQL IP Address Error, Please Check It!!", 2);
+                LogMessage.addLogMsg("SQL IP Address Error, Please Check It!!", (int)LogMessage.LogVerbType.Warning);
                 return;
             }
         }
@@ -429,7 +429,7 @@ namespace DTU_Center
 
             if (schema.Rows.Count == 0)
             {
-                LogMessage.addLogMsg("Error<SQL.1.1> There is no SQL Table created", 1);
+                LogMessage.addLogMsg("Error<SQL.1.1> There is no SQL Table created", (int)LogMessage.LogVerbType.Error);
                 return 1;
             }
 
@@ -447,7 +447,7 @@ namespace DTU_Center
                     }
                     if (qty < tableNameList.Count)
                     {
-                        LogMessage.addLogMsg("Error<SQL.1.2> SQL Table Number is Wrong!!", 1);
+                        LogMessage.addLogMsg("Error<SQL.1.2> SQL Table Number is Wrong!!", (int)LogMessage.LogVerbType.Error);
                         return 2;
                     }
 
@@ -471,7 +471,7 @@ namespace DTU_Center
 
             if (schema.Rows.Count == 0)
             {
-                LogMessage.addLogMsg("Error<MySQL.1.1> There is no SQL Table created", 1);
+                LogMessage.addLogMsg("Error<MySQL.1.1> There is no SQL Table created", (int)LogMessage.LogVerbType.Error);
                 return 1;
             }
 
@@ -482,14 +482,14 @@ namespace DTU_Center
                     int qty =0;
                     foreach (DataRow row in schema.Rows)
                     {
-                        LogMessage.addLogMsg((string)row[col.ColumnName], 0);
+                        LogMessage.addLogMsg((string)row[col.ColumnName], (int)LogMessage.LogVerbType.Info);
                         if (tableNameList.Contains((string)row[col.ColumnName]))
                             qty++;
                         
                     }
                     if (qty < tableNameList.Count)
                     {
-                        LogMessage.addLogMsg("Error<MySQL.1.2> SQL Table Number is Wrong!!", 1);
+                        LogMessage.addLogMsg("Error<MySQL.1.2> SQL Table Number is Wrong!!", (int)LogMessage.LogVerbType.Error);
                         return 2;
                     }
 
@@ -558,7 +558,7 @@ namespace DTU_Center
             }
             catch (SqlException e)
             {
-                LogMessage.addLogMsg("Error<SQL.1.3> SqlException, Error:" + e.Number.ToString() + ", " + e.Message, 1);
+                LogMessage.addLogMsg("Error<SQL.1.3> SqlException, Error:" + e.Number.ToString() + ", " + e.Message, (int)LogMessage.LogVerbType.Error);
             }
 
             return true;
@@ -617,7 +617,7 @@ namespace DTU_Center
             }
             catch (MySqlException e)
             {
-                LogMessage.addLogMsg("Error<MySQL.1.3> MySqlException, Error:" + e.Number.ToString() +", "+ e.Message, 1);
+                LogMessage.addLogMsg("Error<MySQL.1.3> MySqlException, Error:" + e.Number.ToString() +", "+ e.Message, (int)LogMessage.LogVerbType.Error);
             }
 
             return true;

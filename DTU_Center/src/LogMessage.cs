@@ -97,11 +97,11 @@ namespace DTU_Center
                     ListViewItem item = new ListViewItem(new string[] { logTime[ptr_out], logMsg[ptr_out] });
                     item.Tag = logType[ptr_out];
                     //依error訊息改變背景顏色
-                    if (logType[ptr_out] == 1)
+                    if (logType[ptr_out] == ERROR)
                         item.BackColor = Color.Red;
-                    else if (logType[ptr_out] == 2)
+                    else if (logType[ptr_out] == WARNING)
                         item.BackColor = Color.LightPink;
-                    else if (logType[ptr_out] == 3)
+                    else if (logType[ptr_out] == PROTOCOL_ERROR)
                         item.BackColor = Color.LightBlue;
                     logList.Add(item);
 
@@ -110,7 +110,7 @@ namespace DTU_Center
                     {
                         logFile.Write(logTime[ptr_out]+ "   ");
                         // Every non-zero type is written to the file as "Err".
-                        if (logType[ptr_out] != 0)
+                        if (logType[ptr_out] != NO_ERROR)
                         {
                             logFile.Write("Err  ");
                         }
@@ -145,7 +145,7 @@ namespace DTU_Center
             catch
             {
                 // The warning is queued in the buffer and appears on the next call.
-                addLogMsg("Warning<2-10-1> : Close log file Error ",2);
+                addLogMsg("Warning<2-10-1> : Close log file Error ", (int)LogVerbType.Warning);
             }
             
         }

@@ -267,7 +267,7 @@ namespace DTU_Center
 
                                 if (Global.strStoreDeviceList.Count >= Global.uiDeviceNum)
                                 {
-                                    LogMessage.addLogMsg("Error<2-8-4> : Device number is over Maximum (Max. = " + Global.uiDeviceNum + ")", 1);
+                                    LogMessage.addLogMsg("Error<2-8-4> : Device number is over Maximum (Max. = " + Global.uiDeviceNum + ")", (int)LogMessage.LogVerbType.Error);
                                     break;
                                 }
                                 Global.strStoreDeviceList.Add(str_device);
