@@ -125,7 +125,7 @@ namespace DTU_Center
             IPEndPoint iep = new IPEndPoint(Global.myIP, Global.iPort);
             try
             {
-                ServerSock.Bind((EndPoint)iep);
+                ServerSock.Bind(iep);
                 ServerSock.Listen(Global.iListenSize);
                 ServerSock.BeginAccept(new AsyncCallback(AcceptCallback), null);
                 isAcceptFlag = true;
@@ -386,8 +386,7 @@ namespace DTU_Center
             //Check each device status
             int i = 0;
             long lCloseTime = 0;
-            DateTime curDateTime = new DateTime();
-            curDateTime = DateTime.Now;
+            DateTime curDateTime = DateTime.Now;
 
             for (i = 0; i < Global.uiDeviceNum; ++i)
             {
@@ -482,8 +481,7 @@ namespace DTU_Center
                     Array.Copy(bData, bModbusTemp, 16);
                     Array.Copy(modbusData, 0, bModbusTemp, 16, modbusData.Length);
 
-                    bData = new byte[bModbusTemp.Length];
-                    Array.Copy(bModbusTemp, bData, bModbusTemp.Length);
+                    bData = bModbusTemp;
                     iDataLen = bModbusTemp.Length;
                 }
 
@@ -797,14 +795,14 @@ namespace DTU_Center
                     if (Model.bAICount > 0)
                     {
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bAIType, 0, Model.bAICount);
-                        iPacketIndex += (int)Model.bAICount;
+                        iPacketIndex += Model.bAICount;
                         RTDataTemp[i].bAIDataFormat = bData[iPacketIndex];
                         iPacketIndex += 1;
                     }
                     if (Model.bAOCount > 0)
                     {
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bAOType, 0, Model.bAOCount);
-                        iPacketIndex += (int)Model.bAOCount;
+                        iPacketIndex += Model.bAOCount;
                         RTDataTemp[i].bAODataFormat = bData[iPacketIndex];
                         iPacketIndex += 1;
                     }
@@ -829,7 +827,7 @@ namespace DTU_Center
                     }
                     if (Model.bAICount > 0)
                     {
-                        int NumOfByte = (int)(Model.bAICount << 1);
+                        int NumOfByte = (Model.bAICount << 1);
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bAIData, 0, NumOfByte);
                         //buffer process for modbus AI
                         SetModbusAI(StaIndex, i);
@@ -837,7 +835,7 @@ namespace DTU_Center
                     }
                     if (Model.bAOCount > 0)
                     {
-                        int NumOfByte = (int)(Model.bAOCount << 1);
+                        int NumOfByte = (Model.bAOCount << 1);
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bAOData, 0, NumOfByte);
                         //buffer process for modbus AO
                         SetModbusAO(StaIndex, i);
@@ -845,7 +843,7 @@ namespace DTU_Center
                     }
                     if (Model.bCount > 0)
                     {
-                        int NumOfByte = (int)(Model.bCount << 2);
+                        int NumOfByte = (Model.bCount << 2);
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bCountData, 0, NumOfByte);
                         //buffer process for modbus Counter
                         SetModbusCounter(StaIndex, i);
@@ -1188,12 +1186,12 @@ namespace DTU_Center
                     {
                         if (bMBInfoSizeTemp.bAICount > 0)
                         {
-                            NumOfByte = (int)bMBInfoSizeTemp.bAICount + 1;
+                            NumOfByte = bMBInfoSizeTemp.bAICount + 1;
                             iPacketIndex += NumOfByte;
                         }
                         if (bMBInfoSizeTemp.bAOCount > 0)
                         {
-                            NumOfByte = (int)bMBInfoSizeTemp.bAOCount + 1;
+                            NumOfByte = bMBInfoSizeTemp.bAOCount + 1;
                             iPacketIndex += NumOfByte;
                         }
                     }
@@ -1211,17 +1209,17 @@ namespace DTU_Center
                         }
                         if (bMBInfoSizeTemp.bAICount > 0)
                         {
-                            NumOfByte = (int)(bMBInfoSizeTemp.bAICount << 1);
+                            NumOfByte = (bMBInfoSizeTemp.bAICount << 1);
                             iPacketIndex += NumOfByte;
                         }
                         if (bMBInfoSizeTemp.bAOCount > 0)
                         {
-                            NumOfByte = (int)(bMBInfoSizeTemp.bAOCount << 1);
+                            NumOfByte = (bMBInfoSizeTemp.bAOCount << 1);
                             iPacketIndex += NumOfByte;
                         }
                         if (bMBInfoSizeTemp.bCount > 0)
                         {
-                            NumOfByte = (int)(bMBInfoSizeTemp.bCount << 2);
+                            NumOfByte = (bMBInfoSizeTemp.bCount << 2);
                             iPacketIndex += NumOfByte;
                         }
                     }
@@ -1301,8 +1299,8 @@ namespace DTU_Center
             }
 
             string[] RemoteIPinfo = ClientEP.ToString().Trim().Split(':');
-            string intRemoteIP = RemoteIPinfo[0];
-            string intRemoteIPPort = RemoteIPinfo[1];
+            string szRemoteIP = RemoteIPinfo[0];
+            string szRemotePort = RemoteIPinfo[1];
             HeaderData = (MainForm.STR_RTU_HEADER)ChatServer.Bytes2Struct(bData);
             Global.RTData[StaIndex].oldDateTime = DateTime.Now;
             switch (HeaderData.bPacketType)
@@ -1311,11 +1309,11 @@ namespace DTU_Center
                 case 0:
                     CopyHeaderData(StaIndex, HeaderData);
                     CopyMBData(StaIndex, bData, Global.RTData[StaIndex].bufLen);
-                    Global.RTData[StaIndex].szIP = intRemoteIP;
-                    Global.RTData[StaIndex].szPORT = intRemoteIPPort;
+                    Global.RTData[StaIndex].szIP = szRemoteIP;
+                    Global.RTData[StaIndex].szPORT = szRemotePort;
                     LogMessage.addLogMsg("Station [" + Global.RTData[StaIndex].usStationID.ToString() +
                         "] established the connection!!(" + Global.RTData[StaIndex].linkMethod +
-                        ") (IP: " + intRemoteIP + ", PORT: " + intRemoteIPPort + ")", (int)LogMessage.LogVerbType.Info);
+                        ") (IP: " + szRemoteIP + ", PORT: " + szRemotePort + ")", (int)LogMessage.LogVerbType.Info);
 
                     //COM connection : 
                     SetStationTotalInfo(StaIndex, 1);
@@ -1331,7 +1329,7 @@ namespace DTU_Center
                     if (Global.RTData[StaIndex].bErrCode == 1)
                     {
                         LogMessage.addLogMsg("Error<1-9-1> : Station [" + Global.RTData[StaIndex].usStationID.ToString() +
-                                             "] SD card had no space!! (IP: " + intRemoteIP + ", PORT: " + intRemoteIPPort + ")", (int)LogMessage.LogVerbType.Warning);
+                                             "] SD card had no space!! (IP: " + szRemoteIP + ", PORT: " + szRemotePort + ")", (int)LogMessage.LogVerbType.Warning);
                     }
                     int iMBNum = 0;
 
@@ -1339,7 +1337,6 @@ namespace DTU_Center
                                 Global.RTData[StaIndex].bHour, Global.RTData[StaIndex].bMinute, Global.RTData[StaIndex].bSecond);
 
                     
-                    iMBNum = 0;
                     iMBNum = Global.RTData[StaIndex].bMBNum;
                     if (Global.SqlIfDisconnected == false && Global.SqlIfOverwrite == false)
                     {
@@ -1376,7 +1373,6 @@ namespace DTU_Center
                                 {
                                     if (false == last_record_Reader[0].Equals(System.DBNull.Value))
                                     {
-                                        string record_ID = last_record_Reader["station_id"].ToString();
                                         last_record_num = 1;
                                     }
                                 }
@@ -1464,7 +1460,6 @@ namespace DTU_Center
                                     {
                                         if (false == last_record_Reader[0].Equals(System.DBNull.Value))
                                         {
-                                            string record_ID = last_record_Reader["station_id"].ToString();
                                             last_record_num = 1;
                                         }
                                     }
@@ -1527,7 +1522,6 @@ namespace DTU_Center
                             {
                                 DatabaseCon.Open();
                                 Cmd = DatabaseCon.CreateCommand();
-                                string szStationID = Global.RTData[StaIndex].usStationID.ToString();
                                 string CommString;
                                 CommString = dBActor.getSqlStrComm(StaIndex);
                                 Cmd.CommandText = CommString;
@@ -1589,7 +1583,6 @@ namespace DTU_Center
                                 {
                                     DatabaseCon.Open();
                                     Cmd = DatabaseCon.CreateCommand();
-                                    string szStationID = Global.RTData[StaIndex].usStationID.ToString();
                                     string CommString;
                                     CommString = dBActor.getSqlStrComm(StaIndex);
                                     Cmd.CommandText = CommString;
@@ -1701,15 +1694,15 @@ namespace DTU_Center
                                         LogMessage.addLogMsg("WARNING<1-9-2> : Station [" + Global.RTData[StaIndex].usStationID.ToString() +
                                                              "] SD total package number is not match!(" + Global.uiSDPackageTotal.ToString() +
                                                              "!=" + SDFileTemp.uiPackageTotal.ToString() +
-                                                             ") (IP: " + intRemoteIP + ", PORT: " + intRemoteIPPort + ")", (int)LogMessage.LogVerbType.Warning);
+                                                             ") (IP: " + szRemoteIP + ", PORT: " + szRemotePort + ")", (int)LogMessage.LogVerbType.Warning);
                                     }
                                     if ((Global.uiSDPacketIndex + 1) != SDFileTemp.uiPackageIndex)
                                     {
                                         LogMessage.addLogMsg("WARNING<1-9-3> : Station [" + Global.RTData[StaIndex].usStationID.ToString() +
                                                              "] SD package index not +1 !!(" + Global.uiSDPacketIndex.ToString() +
                                                              "!=" + SDFileTemp.uiPackageIndex.ToString() +
-                                                             " in " + Global.uiSDPackageTotal.ToString() + ") (IP: " + intRemoteIP +
-                                                             ", PORT: " + intRemoteIPPort + ")", (int)LogMessage.LogVerbType.Warning);
+                                                             " in " + Global.uiSDPackageTotal.ToString() + ") (IP: " + szRemoteIP +
+                                                             ", PORT: " + szRemotePort + ")", (int)LogMessage.LogVerbType.Warning);
                                     }
 
                                 }
@@ -1758,8 +1751,8 @@ namespace DTU_Center
                         {
                             Global.iSDErrorCounter = 0;
                             LogMessage.addLogMsg("WARNING<1-9-4> : Station [" + Global.RTData[StaIndex].usStationID.ToString() +
-                                                 "] Close this connection. Upload SD packet Error! (IP: " + intRemoteIP + ", PORT: " +
-                                                 intRemoteIPPort + ")", (int)LogMessage.LogVerbType.Error);
+                                                 "] Close this connection. Upload SD packet Error! (IP: " + szRemoteIP + ", PORT: " +
+                                                 szRemotePort + ")", (int)LogMessage.LogVerbType.Error);
                             delClient(hdClient);
                         }
                         else
@@ -1778,7 +1771,7 @@ namespace DTU_Center
             for (int i = 0; i < len; i++)
             {
                 byte b = byteArray[i];
-                sb.AppendFormat(String.Format("<{0:X2}>", b));
+                sb.AppendFormat("<{0:X2}>", b);
             }
             return sb.ToString();
         }
