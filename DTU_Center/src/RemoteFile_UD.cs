@@ -15,7 +15,7 @@ namespace DTU_Center
     {
         const string local_conf = "rf_ud.ini";
         const string remote_conf = "M2M RTU Center_RFA.ini";
-        bool config_chage = false;
+        bool config_change = false;
 
         public RemoteFile_UD(MainForm form)
         {
@@ -40,11 +40,11 @@ namespace DTU_Center
 
                     for (int i = 1; i < numline; i++)
                     {
-                        string strLine = fileList[i].ToString();
+                        string strLine = fileList[i];
 
                         if (strLine.StartsWith("Method="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             if (val.Equals("Google Drive"))
                             {
                                 Method_LB.SetSelected(1, true);
@@ -65,13 +65,13 @@ namespace DTU_Center
 
                         if (strLine.StartsWith("FTPURL="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             URL_TB.Text = val;
                         }
 
                         if (strLine.StartsWith("FTPNAME="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             NAME_TB.Text = val;
                         }
 
@@ -101,13 +101,13 @@ namespace DTU_Center
                 context = context + "IP=" + Global.myIP.ToString() + "\n";
                 context = context + "PORT=" + Global.iPort.ToString() + "\n";
 
-                if (Global.SqlType.ToString() == "mssql" || Global.SqlType.ToString() == "mysql")
+                if (Global.SqlType == "mssql" || Global.SqlType == "mysql")
                 {
-                    context = context + "SQL_TYPE=" + Global.SqlType.ToString() + "\n";
-                    context = context + "SQL_IP=" + Global.SqlIpAddr.ToString() + "\n";
-                    context = context + "SQL_DB=" + Global.SqlDbName.ToString() + "\n";
-                    context = context + "SQL_USER=" + Global.SqlUserName.ToString() + "\n";
-                    context = context + "SQL_PASS=" + EnDecrypt.Encrypt(Global.SqlPass.ToString(), "ENCRYPTION_KEY_PLACEHOLDER") + "\n";
+                    context = context + "SQL_TYPE=" + Global.SqlType + "\n";
+                    context = context + "SQL_IP=" + Global.SqlIpAddr + "\n";
+                    context = context + "SQL_DB=" + Global.SqlDbName + "\n";
+                    context = context + "SQL_USER=" + Global.SqlUserName + "\n";
+                    context = context + "SQL_PASS=" + EnDecrypt.Encrypt(Global.SqlPass, "ENCRYPTION_KEY_PLACEHOLDER") + "\n";
                     context = context + "SQL_IF_LIMIT=" + Global.SqlSizeLimitEnable.ToString() + "\n";
                     context = context + "SQL_LIMIT_SIZE=" + Global.SqlSizeLimit.ToString() + "\n";
                 }
@@ -177,32 +177,32 @@ namespace DTU_Center
                     int numline = fileList.Length;
                     for (int i = 1; i < numline; i++)
                     {
-                        string strLine = fileList[i].ToString();
+                        string strLine = fileList[i];
                         if (strLine.StartsWith("IP="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             Global.myIP = IPAddress.Parse(val);
                         }
                         else if (strLine.StartsWith("PORT="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             Global.iPort = Convert.ToInt32(val);
                         }
                         else if (strLine.StartsWith("SQL_TYPE="))
                         {
-                            Global.SqlType = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            Global.SqlType = strLine.Split(VarSeparator)[1];
                         }
                         else if (strLine.StartsWith("SQL_IP="))
                         {
-                            Global.SqlIpAddr = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            Global.SqlIpAddr = strLine.Split(VarSeparator)[1];
                         }
                         else if (strLine.StartsWith("SQL_DB="))
                         {
-                            Global.SqlDbName = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            Global.SqlDbName = strLine.Split(VarSeparator)[1];
                         }
                         else if (strLine.StartsWith("SQL_USER="))
                         {
-                            Global.SqlUserName = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            Global.SqlUserName = strLine.Split(VarSeparator)[1];
                         }
                         else if (strLine.StartsWith("SQL_PASS="))
                         {
@@ -212,35 +212,35 @@ namespace DTU_Center
                         }
                         else if (strLine.StartsWith("SQL_IF_LIMIT="))
                         {
-                            if (Convert.ToString(strLine.Split(VarSeparator)[1]) == "True")
+                            if (strLine.Split(VarSeparator)[1] == "True")
                                 Global.SqlSizeLimitEnable = true;
                             else
                                 Global.SqlSizeLimitEnable = false;
                         }
                         else if (strLine.StartsWith("SQL_LIMIT_SIZE="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             if (val != "")
                                 Global.SqlSizeLimit = Convert.ToInt32(strLine.Split(VarSeparator)[1]);
                         }
                         else if (strLine.StartsWith("RE_HostIP="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             iniManager.WriteIniFile("SYSTEM", "HOST_IP", val);
                         }
                         else if (strLine.StartsWith("RE_HostPort="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             iniManager.WriteIniFile("WebService", "Port", val);
                         }
                         else if (strLine.StartsWith("RE_MBID="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             iniManager.WriteIniFile("MODBUS", "Station_ID", val);
                         }
                         else if (strLine.StartsWith("RE_MBPort="))
                         {
-                            val = Convert.ToString(strLine.Split(VarSeparator)[1]);
+                            val = strLine.Split(VarSeparator)[1];
                             iniManager.WriteIniFile("MODBUS", "Port", val);
                         }
                     }
@@ -519,27 +519,27 @@ namespace DTU_Center
                 NAME_TB.Enabled = true;
                 Password_TB.Enabled = true;
             }
-            config_chage = true;
+            config_change = true;
         }
 
         private void URL_TB_TextChanged(object sender, EventArgs e)
         {
-            config_chage = true;
+            config_change = true;
         }
 
         private void NAME_TB_TextChanged(object sender, EventArgs e)
         {
-            config_chage = true;
+            config_change = true;
         }
 
         private void Password_TB_TextChanged(object sender, EventArgs e)
         {
-            config_chage = true;
+            config_change = true;
         }
 
         private void RemoteFile_UD_Closing(object sender, EventArgs e)
         {
-            if (!config_chage)
+            if (!config_change)
                 return;
             using (StreamWriter sw = new StreamWriter(local_conf))
             {
