@@ -8,7 +8,7 @@ namespace RTU_EKit_MB_Restful_Service
 {
     public class CStation
     {
-        const UInt16 MAX_MODULE_NUM = 11;
+        const UInt16 MAX_MODULE_NUM = M2M_RTU.MODBUS_DEVICE_MAX_SIZE;
 
         public STRUC_Station_Info station_info;
 

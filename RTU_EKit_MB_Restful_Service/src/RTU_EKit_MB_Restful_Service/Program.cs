@@ -87,7 +87,7 @@ namespace RTU_EKit_MB_Restful_Service
             ///////////
             ConsoleKeyInfo ReadValue = new ConsoleKeyInfo();
             ///////////
-            UInt32 modv, stationID, locationInfo;
+            UInt32 modv, channel, locationInfo;
             UInt64 ulData = 0;
             UInt32 ulCounter = 0;
             UInt16 usAI = 0;
@@ -172,7 +172,7 @@ namespace RTU_EKit_MB_Restful_Service
 
             //取得總站點數
             intv = M2M_RTU.GET_Total_Station_NUM(ref stationN);
-            if (intv != 0)
+            if (intv != M2M_RTU.NOERROR)
             {
                 logmsg = "[ERROR]";
                 logmsg += "\r\nGET_Total_Station_NUM Failed !! Error code = " + intv;
@@ -291,7 +291,7 @@ namespace RTU_EKit_MB_Restful_Service
                 }
                 for (i = 0; i < stationN; i++)
                 {
-                    if (M2M_RTU.GET_StationID_Total_Info(i, ref OPCinfo) == 0)
+                    if (M2M_RTU.GET_StationID_Total_Info(i, ref OPCinfo) == M2M_RTU.NOERROR)
                     {
                         /////////////////////////////
                         if (cur_group != ((OPCinfo.uiStationID - 1) / M2M_RTU.max_station_per_page))
@@ -327,60 +327,60 @@ namespace RTU_EKit_MB_Restful_Service
                                 if (M2M_RTU.GET_Modbus_DI(OPCinfo.uiStationID,
                                                                mname,
                                                                OPCinfo.bSlave_ID[j],
-                                                               ref ulData) == 0)
+                                                               ref ulData) == M2M_RTU.NOERROR)
                                 {
                                     grp_modbus_status[k, j - 1] = true;
                                 }
                             }
                             /////////////////
-                            locationInfo = 0x3E8 + ((k * 11) * 64) + (j * 64);
+                            locationInfo = 0x3E8 + ((k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE) * 64) + (j * 64);
                             /////////////////
                             if (OPCinfo.bDI_Num[j] > 0)
                             {
                                 if (M2M_RTU.GET_Modbus_DI(OPCinfo.uiStationID,
                                                                mname,
                                                                OPCinfo.bSlave_ID[j],
-                                                               ref ulData) == 0)
+                                                               ref ulData) == M2M_RTU.NOERROR)
                                 {
-                                    for (stationID = 0; stationID < OPCinfo.bDI_Num[j]; stationID++)
+                                    for (channel = 0; channel < OPCinfo.bDI_Num[j]; channel++)
                                     {
-                                        if (((ulData >> (int)stationID) & 0x1) != 0)
-                                            slave.DataStore.InputDiscretes[(int)(locationInfo + stationID) + 1] = true;
+                                        if (((ulData >> (int)channel) & 0x1) != 0)
+                                            slave.DataStore.InputDiscretes[(int)(locationInfo + channel) + 1] = true;
                                         else
-                                            slave.DataStore.InputDiscretes[(int)(locationInfo + stationID) + 1] = false;
+                                            slave.DataStore.InputDiscretes[(int)(locationInfo + channel) + 1] = false;
                                     }
                                 }
                             }
 
                             if (OPCinfo.bAI_Num[j] > 0)
                             {
-                                for (stationID = 0; stationID < OPCinfo.bAI_Num[j]; stationID++)
+                                for (channel = 0; channel < OPCinfo.bAI_Num[j]; channel++)
                                 {
                                     if (M2M_RTU.GET_Modbus_AI_Channel(OPCinfo.uiStationID,
                                                                            mname,
                                                                            OPCinfo.bSlave_ID[j],
-                                                                           (byte)stationID,
+                                                                           (byte)channel,
                                                                            ref ucAI_Sensor_Type,
                                                                            ref ucAI_Range,
-                                                                           ref usAI) == 0)
+                                                                           ref usAI) == M2M_RTU.NOERROR)
                                     {
-                                        slave.DataStore.InputRegisters[(int)(locationInfo + stationID) + 1] = usAI;
+                                        slave.DataStore.InputRegisters[(int)(locationInfo + channel) + 1] = usAI;
                                     }
                                 }
                             }
                             if (OPCinfo.bCounter_Num[j] > 0)
                             {
                                 locationInfo += 0x20;
-                                for (stationID = 0; stationID < OPCinfo.bCounter_Num[j]; stationID++)
+                                for (channel = 0; channel < OPCinfo.bCounter_Num[j]; channel++)
                                 {
                                     if (M2M_RTU.GET_Modbus_Counter_Channel(OPCinfo.uiStationID,
                                                                            mname,
                                                                            OPCinfo.bSlave_ID[j],
-                                                                           (byte)stationID,
-                                                                           ref ulCounter) == 0)
+                                                                           (byte)channel,
+                                                                           ref ulCounter) == M2M_RTU.NOERROR)
                                     {
-                                        slave.DataStore.InputRegisters[(int)locationInfo + ((int)stationID * 2) + 1] = (UInt16)(ulCounter >> 16);
-                                        slave.DataStore.InputRegisters[(int)locationInfo + ((int)stationID * 2) + 2] = (UInt16)(ulCounter);
+                                        slave.DataStore.InputRegisters[(int)locationInfo + ((int)channel * 2) + 1] = (UInt16)(ulCounter >> 16);
+                                        slave.DataStore.InputRegisters[(int)locationInfo + ((int)channel * 2) + 2] = (UInt16)(ulCounter);
                                     }
                                 }
                             }
@@ -404,7 +404,7 @@ namespace RTU_EKit_MB_Restful_Service
 
                 for (i = 0; i < M2M_RTU.max_station_per_page; i++)
                     for (j = 0; j < M2M_RTU.MAX_MODBUS_MODULE; j++)
-                        slave.DataStore.InputDiscretes[(int)i * 10 + (int)j + 100 + 1] = grp_modbus_status[i, j];
+                        slave.DataStore.InputDiscretes[(int)i * M2M_RTU.MAX_MODBUS_MODULE + (int)j + 100 + 1] = grp_modbus_status[i, j];
 
                 // 等待使用者輸入'X'要求中斷程式 
                 if (Console.KeyAvailable)
@@ -510,11 +510,11 @@ namespace RTU_EKit_MB_Restful_Service
                                         ////////////////////
                                         byte[] mname = Encoding.Default.GetBytes(cstation[i].station_info.mod[j].Modbus_Name);
                                         /////////////////
-                                        locationInfo = (UInt32)(0x3E8 + k * 11 * 64 + j * 64);
+                                        locationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + j * 64);
                                         if (M2M_RTU.GET_Modbus_DO(cstation[i].station_info.StationID,
                                                                        mname,
                                                                        cstation[i].station_info.mod[j].Slave_ID,
-                                                                       ref ulData) != 0)
+                                                                       ref ulData) != M2M_RTU.NOERROR)
                                             continue;
                                         for (uint z = 0; z < cstation[i].station_info.mod[j].DO_Num; z++)
                                         {
@@ -548,7 +548,7 @@ namespace RTU_EKit_MB_Restful_Service
                                 {
                                     if (cstation[i].station_info.mod[j].AO_Num > 0)
                                     {
-                                        locationInfo = (UInt32)(0x3E8 + k * 11 * 64 + j * 64);
+                                        locationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + j * 64);
                                         ////////////////////
                                         byte[] mname = Encoding.Default.GetBytes(cstation[i].station_info.mod[j].Modbus_Name);
                                         /////////////////
@@ -560,7 +560,7 @@ namespace RTU_EKit_MB_Restful_Service
                                                                                    (byte)z,
                                                                                    ref bType,
                                                                                    ref bRange,
-                                                                                   ref usData) != 0)
+                                                                                   ref usData) != M2M_RTU.NOERROR)
                                             {
                                                 continue;
                                             }
@@ -623,7 +623,7 @@ namespace RTU_EKit_MB_Restful_Service
                                     ////////////////////
                                     byte[] mname = Encoding.Default.GetBytes(cstation[j].station_info.mod[l].Modbus_Name);
                                     /////////////////
-                                    LocationInfo = (UInt32)(0x3E8 + k * 11 * 64 + l * 64);
+                                    LocationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + l * 64);
                                     if (((LocationInfo <= sa) &&
                                          ((LocationInfo + cstation[j].station_info.mod[l].AO_Num) >= sa)) ||
                                         ((LocationInfo >= sa) &&
@@ -640,7 +640,7 @@ namespace RTU_EKit_MB_Restful_Service
                                                                                            cstation[j].station_info.mod[l].Slave_ID,
                                                                                            (byte)z,
                                                                                            usValue);
-                                                    if (iRet != 0)
+                                                    if (iRet != M2M_RTU.NOERROR)
                                                         Log("[ERROR]\r\nWRITE_Modbus_AO_Channel Failed !! Error code = " + iRet);
                                                     break;
                                                 }
@@ -667,7 +667,7 @@ namespace RTU_EKit_MB_Restful_Service
                                     ////////////////////
                                     byte[] mname = Encoding.Default.GetBytes(cstation[j].station_info.mod[l].Modbus_Name);
                                     /////////////////
-                                    LocationInfo = (UInt32)(0x3E8 + k * 11 * 64 + l * 64);
+                                    LocationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + l * 64);
                                     if (((LocationInfo <= sa) &&
                                          ((LocationInfo + cstation[j].station_info.mod[l].DO_Num) >= sa)) ||
                                         ((LocationInfo >= sa) &&
@@ -678,7 +678,6 @@ namespace RTU_EKit_MB_Restful_Service
                                             {
                                                 if ((LocationInfo + z) == (sa + v))
                                                 {
-                                                    iRet = 0;
                                                     if (e.Data.A[v] == true)
                                                         bValue = 1;
                                                     else
@@ -688,7 +687,7 @@ namespace RTU_EKit_MB_Restful_Service
                                                                                            cstation[j].station_info.mod[l].Slave_ID,
                                                                                            (byte)z,
                                                                                            bValue);
-                                                    if (iRet != 0)
+                                                    if (iRet != M2M_RTU.NOERROR)
                                                         Log("[ERROR]\r\nWRITE_Modbus_DO_Channel Failed !! Error code = " + iRet);
                                                     break;
                                                 }

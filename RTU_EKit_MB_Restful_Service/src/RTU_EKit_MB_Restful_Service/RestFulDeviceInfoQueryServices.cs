@@ -69,7 +69,7 @@ namespace RTU_EKit_MB_Restful_Service
                     // returns at once; a station id that is never matched leaves Status "invalid".
                     switch (rc)
                     {
-                        case 0:
+                        case M2M_RTU.NOERROR:
                             string name;
                             byte[] name_byte;
                             byte[] GPS_Data=new byte[512];
@@ -94,7 +94,7 @@ namespace RTU_EKit_MB_Restful_Service
                             if (find_flag==true)
                             {
                                 name = Program.GetModbus_Module_Name(Total_Info.bModbus_Module_Name, i);
-                                name_byte = System.Text.Encoding.Default.GetBytes(name);;
+                                name_byte = System.Text.Encoding.Default.GetBytes(name);
 
                                 // Status is overwritten by each read in turn, so the last read
                                 // that answers 0 or 1 decides whether the reply says online or
@@ -102,7 +102,7 @@ namespace RTU_EKit_MB_Restful_Service
                                 if (Total_Info.bDI_Num[i]>0)
                                 {
                                     rc = M2M_RTU.GET_Modbus_DI(Total_Info.uiStationID, name_byte, Total_Info.bSlave_ID[i], ref IO_Data);
-                                    if (rc==0)
+                                    if (rc==M2M_RTU.NOERROR)
                                     {
                                         ginfoR.Status = "online";
 
@@ -122,7 +122,7 @@ namespace RTU_EKit_MB_Restful_Service
                                             IO_Data=IO_Data>>1;
                                         }
                                     }
-                                    else if (rc==1)
+                                    else if (rc==M2M_RTU.NOT_CONN)
                                         ginfoR.Status = "offline";
                                 }
 
@@ -133,7 +133,7 @@ namespace RTU_EKit_MB_Restful_Service
                                 if (Total_Info.bDO_Num[i]>0)
                                 {
                                     rc=M2M_RTU.GET_Modbus_DO(Total_Info.uiStationID, name_byte, Total_Info.bSlave_ID[i], ref IO_Data);
-                                    if (rc==0)
+                                    if (rc==M2M_RTU.NOERROR)
                                     {
                                         ginfoR.Status = "online";
 
@@ -150,7 +150,7 @@ namespace RTU_EKit_MB_Restful_Service
                                             IO_Data=IO_Data>>1;
                                         }
                                     }
-                                    else if (rc==1)
+                                    else if (rc==M2M_RTU.NOT_CONN)
                                         ginfoR.Status = "offline";
                                 }
 
@@ -164,7 +164,7 @@ namespace RTU_EKit_MB_Restful_Service
                                         // rc skips that channel silently, leaving no placeholder
                                         // in the list.
                                         rc=M2M_RTU.GET_Modbus_AI_Channel(Total_Info.uiStationID, name_byte, Total_Info.bSlave_ID[i], (byte)j, ref AIFaultType, ref AISensorStatus, ref A2DData);
-                                        if (rc==0)
+                                        if (rc==M2M_RTU.NOERROR)
                                         {
                                             ginfoR.Status = "online";
 
@@ -172,7 +172,7 @@ namespace RTU_EKit_MB_Restful_Service
 
                                             ginfoR.AI+=A2DData.ToString();
                                         }
-                                        else if (rc==1)
+                                        else if (rc==M2M_RTU.NOT_CONN)
                                         {
                                             ginfoR.Status = "offline";
                                             ginfoR.AI="null";
@@ -189,7 +189,7 @@ namespace RTU_EKit_MB_Restful_Service
                                         // AIFaultType, AISensorStatus and A2DData are shared with
                                         // the AI loop and overwritten here.
                                         rc=M2M_RTU.GET_Modbus_AO_Channel(Total_Info.uiStationID, name_byte, Total_Info.bSlave_ID[i], (byte)j, ref AIFaultType, ref AISensorStatus, ref A2DData);
-                                        if (rc==0)
+                                        if (rc==M2M_RTU.NOERROR)
                                         {
                                             ginfoR.Status = "online";
 
@@ -197,7 +197,7 @@ namespace RTU_EKit_MB_Restful_Service
 
                                             ginfoR.AO+=A2DData.ToString();
                                         }
-                                        else if (rc==1)
+                                        else if (rc==M2M_RTU.NOT_CONN)
                                         {
                                             ginfoR.Status = "offline";
                                             ginfoR.AO="null";
@@ -212,7 +212,7 @@ namespace RTU_EKit_MB_Restful_Service
                                     for (j=0; j<Total_Info.bCounter_Num[i]; j++)
                                     {
                                         rc=M2M_RTU.GET_Modbus_Counter_Channel(Total_Info.uiStationID, name_byte, Total_Info.bSlave_ID[i], (byte)j, ref Ctr);
-                                        if (rc==0)
+                                        if (rc==M2M_RTU.NOERROR)
                                         {
                                             ginfoR.Status = "online";
 
@@ -220,7 +220,7 @@ namespace RTU_EKit_MB_Restful_Service
 
                                             ginfoR.Counter+=Ctr.ToString();
                                         }
-                                        else if (rc==1)
+                                        else if (rc==M2M_RTU.NOT_CONN)
                                         {
                                             ginfoR.Status = "offline";
                                             ginfoR.Counter = "null";
@@ -234,13 +234,13 @@ namespace RTU_EKit_MB_Restful_Service
                                 if (Total_Info.usEnGPS[i]>0)
                                 {
                                     rc=M2M_RTU.GET_Modbus_GPS(Total_Info.uiStationID, name_byte, Total_Info.bSlave_ID[i], GPS_Data);
-                                    if (rc==0)
+                                    if (rc==M2M_RTU.NOERROR)
                                     {
                                         ginfoR.Status = "online";
 
                                         ginfoR.GPS=System.Text.Encoding.Default.GetString(GPS_Data).Trim('\0');
                                     }
-                                    else if (rc==1)
+                                    else if (rc==M2M_RTU.NOT_CONN)
                                         ginfoR.Status = "offline";
                                 }
 
@@ -249,7 +249,7 @@ namespace RTU_EKit_MB_Restful_Service
                                 // The clock is read even when the module reads failed, and fields
                                 // are not zero padded, e.g. 2021/3/7 9:5:0.
                                 rc=M2M_RTU.GET_DateTime(Total_Info.uiStationID,ref F_year, ref F_month, ref F_day, ref F_hour, ref F_minute, ref F_second);
-                                if (rc == 0)
+                                if (rc == M2M_RTU.NOERROR)
                                 {
                                     ginfoR.DateTime = F_year.ToString() + "/" + F_month.ToString() + "/" + F_day.ToString() + " " + F_hour.ToString() + ":" + F_minute.ToString() + ":" + F_second.ToString();
                                 }
@@ -258,7 +258,7 @@ namespace RTU_EKit_MB_Restful_Service
                             // Leaving the switch still needs the break after it, which stops the
                             // station loop once the id has matched.
                             break;
-                        case 1:
+                        case M2M_RTU.NOT_CONN:
                             ginfoR.Status = "offline";
                             break;
                         default:
@@ -280,7 +280,6 @@ namespace RTU_EKit_MB_Restful_Service
         {
             UInt32 i, j;
             UInt32 Total_Station_Num=0;
-            UInt32 maxDevice = 11;
             String lastGSlaveID="";
             String StationMName = "";
             String GAllMName = "";
@@ -329,14 +328,14 @@ namespace RTU_EKit_MB_Restful_Service
                         lastGSlaveID = lastGSlaveID + "," + Total_Info.bSlave_ID[j].ToString();
                 }
                 ngetR.ModbusName[i] = GAllMName;
-                ngetR.SlaveID[i] = lastGSlaveID.ToString();
+                ngetR.SlaveID[i] = lastGSlaveID;
                 lastGSlaveID = "";
                 // Any rc other than 0 or 1 leaves Status null for that station.
-                if (rc == 0)
+                if (rc == M2M_RTU.NOERROR)
                 {
                     ngetR.Status[i] = "online";
                 }
-                else if (rc == 1)
+                else if (rc == M2M_RTU.NOT_CONN)
                 {
                     ngetR.Status[i] = "offline";
                 }
@@ -402,7 +401,7 @@ namespace RTU_EKit_MB_Restful_Service
                 {
                     // Only an online station (rc 0) may be written; finding the station stops the
                     // search even if the module is absent.
-                    if (rc!=0) return sinfoR;
+                    if (rc!=M2M_RTU.NOERROR) return sinfoR;
                     for (i = 0; i < Total_Info.uiModbus_Num; ++i)
                     {
                         if (Total_Info.bSlave_ID[i] == info.MID)
@@ -416,8 +415,8 @@ namespace RTU_EKit_MB_Restful_Service
             }
 
             if (find_flag==false) return sinfoR;
-            name = Program.GetModbus_Module_Name(Total_Info.bModbus_Module_Name, (int)i);
-            name_byte= System.Text.Encoding.Default.GetBytes(name);;
+            name = Program.GetModbus_Module_Name(Total_Info.bModbus_Module_Name, i);
+            name_byte= System.Text.Encoding.Default.GetBytes(name);
             
             switch (info.Type)
             {
@@ -455,7 +454,7 @@ namespace RTU_EKit_MB_Restful_Service
                     // the bits at Offset..Offset+n-1; for Offset 2 and "1,0" bit 2 is set and bit
                     // 3 cleared. Without them nothing is written.
                     rc = M2M_RTU.GET_Modbus_DO((UInt32)info.SID, name_byte, (byte)info.MID, ref DOStatus);
-                    if (rc != 0)
+                    if (rc != M2M_RTU.NOERROR)
                     {
                         return sinfoR;
                     }
@@ -472,7 +471,7 @@ namespace RTU_EKit_MB_Restful_Service
 
                     rc = M2M_RTU.WRITE_Modbus_DO((UInt32)info.SID, name_byte, (byte)info.MID, DOStatus);
 
-                    if (rc != 0)
+                    if (rc != M2M_RTU.NOERROR)
                     {
                         return sinfoR;
                     }
@@ -486,7 +485,7 @@ namespace RTU_EKit_MB_Restful_Service
                     // write.
                     rc = M2M_RTU.WRITE_Modbus_DO_Channel((UInt32)info.SID, name_byte, (byte)info.MID, (byte)info.Offset, (byte)Value);
 
-                    if (rc != 0)
+                    if (rc != M2M_RTU.NOERROR)
                     {
                         return sinfoR;
                     }
@@ -498,7 +497,7 @@ namespace RTU_EKit_MB_Restful_Service
                     
                     rc = M2M_RTU.WRITE_Modbus_AO_Channel((UInt32)info.SID, name_byte, (byte)info.MID, (byte)info.Offset, Value);
                     
-                    if (rc != 0)
+                    if (rc != M2M_RTU.NOERROR)
                     {
                         return sinfoR;
                     }
