@@ -54,9 +54,9 @@ namespace M2M_RTU_NET
             public byte[] bModule_Name;
             public UInt32 uiModule_Name_Len;
             /// <summary>
-            /// 264 is MODBUS_DEVICE_MAX_SIZE names of MAX_MODBUS_MODULE_SIZE bytes each.
+            /// MODBUS_DEVICE_MAX_SIZE names of MAX_MODBUS_MODULE_SIZE bytes each.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 264)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MODBUS_DEVICE_MAX_SIZE * MAX_MODBUS_MODULE_SIZE)]
             public byte[] bModbus_Module_Name;
             /// <summary>
             /// Every per-device array holds MODBUS_DEVICE_MAX_SIZE entries. The same index across

@@ -31,7 +31,7 @@ namespace RTU_CS_demo
             // Each Modbus name sits in a fixed 24-byte slot, so entry n starts at byte n*24. For
             // example, n=2 reads bytes 48..71. If the array is shorter than (n+1)*24 bytes,
             // GetString throws ArgumentOutOfRangeException.
-            string a = System.Text.Encoding.Default.GetString(bSrc, n * 24, 24);
+            string a = System.Text.Encoding.Default.GetString(bSrc, n * M2M_RTU.MAX_MODBUS_MODULE_SIZE, M2M_RTU.MAX_MODBUS_MODULE_SIZE);
             // Names shorter than 24 bytes are NUL-padded, and Trim removes that padding from both
             // ends.
             a = a.Trim(new char[1] { '\0' });
@@ -50,7 +50,7 @@ namespace RTU_CS_demo
             uint v0 = (v & 0xFF00) >> 8, v1 = v & 0xFF;
             // X02 pads the low byte to two hex digits, so 0x0305 prints as "305" and 0x0351 as
             // "351".
-            string v_str = v0.ToString("X") + (v1).ToString("X02");
+            string v_str = v0.ToString("X") + v1.ToString("X02");
             byte[] d_s = new byte[32];
             M2M_RTU.GetDllDate(d_s);
             v_str = "V"+v_str + " " + System.Text.Encoding.Default.GetString(d_s).Trim(new char[1] { '\0' });
@@ -68,7 +68,7 @@ namespace RTU_CS_demo
             // This fills the stationN field that the loop below uses. The count box and the
             // success text are updated only when rtn is 0.
             int rtn = M2M_RTU.GET_Total_Station_NUM(ref stationN);
-            if (rtn == 0) { txtStationN.Text = stationN.ToString(); txtStatus.Text = "Initial Success"; }
+            if (rtn == M2M_RTU.NOERROR) { txtStationN.Text = stationN.ToString(); txtStatus.Text = "Initial Success"; }
             else { txtStatus.Text = "Initial Fails, Error: " + rtn.ToString(); }
 
             // One v_info is reused for every station in the loop.
@@ -80,7 +80,7 @@ namespace RTU_CS_demo
             {
                 //get the Station_ID_num info for ST00
                 rtn = M2M_RTU.GET_StationID_Total_Info(i, ref v_info);
-                if (rtn == 0)  //for api_version >V3.5.1_102 200803
+                if (rtn == M2M_RTU.NOERROR)  //for api_version >V3.5.1_102 200803
                 {
                     txtInformation.AppendText("----\n");
                     txtInformation.AppendText("Station ID = " + v_info.uiStationID.ToString() + "\n");
@@ -154,7 +154,7 @@ namespace RTU_CS_demo
             uint stationN = Convert.ToUInt32(txtStationID.Text);
             // Slave ID 255 and the name "Local IO" are fixed here. The stationN in this method is
             // a local parsed from txtStationID, and it hides the field set by btn_start_Click.
-            byte mb_id = (byte)255;
+            byte mb_id = 255;
             string mb_name0 = "Local IO";
             // The name is passed as bytes in the system ANSI code page, the same encoding used to
             // decode names read back.
@@ -178,28 +178,28 @@ namespace RTU_CS_demo
             // Channel index 0 selects the first DI; each *_Channel call below also reads channel
             // 0.
             rtn = M2M_RTU.GET_Modbus_DI_Channel(stationN, mb_name, mb_id, 0, ref di_ch0);
-            if (rtn == 0) txtIOData.AppendText("DI ch0 =" + (di_ch0).ToString() + "\n"); else txtIOData.AppendText("DI ch0 =" + (di_ch0).ToString() +", Error=" + rtn.ToString() +  "\n");
+            if (rtn == M2M_RTU.NOERROR) txtIOData.AppendText("DI ch0 =" + di_ch0.ToString() + "\n"); else txtIOData.AppendText("DI ch0 =" + di_ch0.ToString() +", Error=" + rtn.ToString() +  "\n");
             rtn = M2M_RTU.GET_Modbus_DI(stationN, mb_name, mb_id, ref di);
             // The binary string has no leading zeros, so a mask of 5 prints as "101".
             str = Convert.ToString((long)di, 2);
-            if (rtn == 0) txtIOData.AppendText("DIs =" + str + "\n"); else txtIOData.AppendText("DIs =" + str + " ,Error = " + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtIOData.AppendText("DIs =" + str + "\n"); else txtIOData.AppendText("DIs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
-            if (rtn == 0) txtIOData.AppendText("DO ch0 =" + do_ch0.ToString() + "\n"); else txtIOData.AppendText("DO ch0 =" + do_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtIOData.AppendText("DO ch0 =" + do_ch0.ToString() + "\n"); else txtIOData.AppendText("DO ch0 =" + do_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
             // di is reused here to receive the DO bit mask.
             rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id, ref di);
             str = Convert.ToString((long)di, 2);
-            if (rtn == 0) txtIOData.AppendText("DOs =" + str + "\n"); else txtIOData.AppendText("DOs =" + str + " ,Error = " + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtIOData.AppendText("DOs =" + str + "\n"); else txtIOData.AppendText("DOs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_Counter_Channel(stationN, mb_name, mb_id, 0, ref count_ch0);
-            if (rtn == 0) txtIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + "\n"); else txtIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + "\n"); else txtIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
 
             byte tp = 0; byte rg = 0;
             ushort data = 0;
             // The type and range codes are received but not shown; the AO read below reuses tp, rg
             // and data.
             rtn = M2M_RTU.GET_Modbus_AI_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref data);
-            if (rtn == 0)
+            if (rtn == M2M_RTU.NOERROR)
             {
                 txtIOData.AppendText("AI ch0 Hex :" + data.ToString() + "\n");
                 // This scales a 12-bit reading from 0..4095 onto 0..20 mA. For example, 2048 gives
@@ -209,14 +209,14 @@ namespace RTU_CS_demo
             }
             else txtIOData.AppendText("AI ch0 Hex =" + data.ToString() + ", Error=" + rtn.ToString() + "\n");
             rtn = M2M_RTU.GET_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref data);
-            if (rtn == 0) txtIOData.AppendText("AO ch0 :" + data.ToString() + "\n"); else txtIOData.AppendText("AO ch0 =" + data.ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtIOData.AppendText("AO ch0 :" + data.ToString() + "\n"); else txtIOData.AppendText("AO ch0 =" + data.ToString() + ", Error=" + rtn.ToString() + "\n");
 
             //get gps background info
             byte[] gp_str = new byte[256];
             // The GPS text arrives in a 256-byte buffer. Trim strips NUL padding from both ends
             // before display.
             rtn = M2M_RTU.GET_Modbus_GPS(stationN, mb_name, mb_id, gp_str);
-            if (rtn == 0)
+            if (rtn == M2M_RTU.NOERROR)
             {
                 string v1 = System.Text.Encoding.Default.GetString(gp_str).Trim(new char[1] { '\0' });
                 txtIOData.AppendText("GPS :\n" + v1 + "\n");
@@ -234,18 +234,18 @@ namespace RTU_CS_demo
         {
             //  setting Local, ID 255, station 02
             uint stationN = Convert.ToUInt32(txtStationID.Text);
-            byte mb_id = (byte)255;
+            byte mb_id = 255;
             byte[] mb_name = System.Text.Encoding.Default.GetBytes("Local IO");
 
             byte do_ch0 = 0;
             int rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
-            if (rtn != 0) { MessageBox.Show("fails to read DO"); return; }
+            if (rtn != M2M_RTU.NOERROR) { MessageBox.Show("fails to read DO"); return; }
             // Only an exact 0 becomes 1; any nonzero value becomes 0.
             if (do_ch0 == 0) do_ch0 = 1; else do_ch0 = 0;   //inverse
             rtn=M2M_RTU.WRITE_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, do_ch0);
             // A return of 0 is reported before the station applies the value, so an immediate read
             // may still show the old state.
-            if (rtn == 0) MessageBox.Show("success to write DO as " + do_ch0.ToString() + "\nthe DO status will change later, because GPRS is slow...");
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write DO as " + do_ch0.ToString() + "\nthe DO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write DO");
         }
 
@@ -256,17 +256,17 @@ namespace RTU_CS_demo
         {
             //  setting Local, ID 255, station 02
             uint stationN = Convert.ToUInt32(txtStationID.Text);
-            byte mb_id = (byte)255;
+            byte mb_id = 255;
             byte[] mb_name = System.Text.Encoding.Default.GetBytes("Local IO");
             ushort ao_u16=0;
 
             byte tp = 0; byte rg = 0;
             int rtn = M2M_RTU.GET_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref ao_u16);
-            if (rtn != 0) { MessageBox.Show("fails to read AO_0"); return; }
+            if (rtn != M2M_RTU.NOERROR) { MessageBox.Show("fails to read AO_0"); return; }
             // Only an exact 0 becomes 1; any other value, such as 5, becomes 0.
             if (ao_u16 == 0) ao_u16 = 1; else ao_u16 = 0;   
             rtn = M2M_RTU.WRITE_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ao_u16);
-            if (rtn == 0) MessageBox.Show("success to write AO_0 as " + ao_u16.ToString() + "\nthe AO status will change later, because GPRS is slow...");
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write AO_0 as " + ao_u16.ToString() + "\nthe AO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write AO_0");
         }
 
@@ -301,25 +301,25 @@ namespace RTU_CS_demo
             txtRemoteIOData.AppendText("Station ID:" + stationN.ToString() + ", mbSlave ID:" + mb_id + ", Modbus Name=" + mb_name0 + "\n");
 
             rtn = M2M_RTU.GET_Modbus_DI_Channel(stationN, mb_name, mb_id, 0, ref di_ch0);
-            if (rtn == 0) txtRemoteIOData.AppendText("DI ch0 =" + (di_ch0).ToString() + "\n"); else txtRemoteIOData.AppendText("DI ch0 =" + (di_ch0).ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtRemoteIOData.AppendText("DI ch0 =" + di_ch0.ToString() + "\n"); else txtRemoteIOData.AppendText("DI ch0 =" + di_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
             rtn = M2M_RTU.GET_Modbus_DI(stationN, mb_name, mb_id, ref di);
             str = Convert.ToString((long)di, 2);
-            if (rtn == 0) txtRemoteIOData.AppendText("DIs =" + str + "\n"); else txtRemoteIOData.AppendText("DIs =" + str + " ,Error = " + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtRemoteIOData.AppendText("DIs =" + str + "\n"); else txtRemoteIOData.AppendText("DIs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
-            if (rtn == 0) txtRemoteIOData.AppendText("DO ch0 =" + do_ch0.ToString() + "\n"); else txtRemoteIOData.AppendText("DO ch0 =" + do_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtRemoteIOData.AppendText("DO ch0 =" + do_ch0.ToString() + "\n"); else txtRemoteIOData.AppendText("DO ch0 =" + do_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
             // di is reused here to receive the DO bit mask.
             rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id, ref di);
             str = Convert.ToString((long)di, 2);
-            if (rtn == 0) txtRemoteIOData.AppendText("DOs =" + str + "\n"); else txtRemoteIOData.AppendText("DOs =" + str + " ,Error = " + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtRemoteIOData.AppendText("DOs =" + str + "\n"); else txtRemoteIOData.AppendText("DOs =" + str + " ,Error = " + rtn.ToString() + "\n");
 
             rtn = M2M_RTU.GET_Modbus_Counter_Channel(stationN, mb_name, mb_id, 0, ref count_ch0);
-            if (rtn == 0) txtRemoteIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + "\n"); else txtRemoteIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtRemoteIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + "\n"); else txtRemoteIOData.AppendText("Counter ch0 =" + count_ch0.ToString() + ", Error=" + rtn.ToString() + "\n");
 
             byte tp = 0; byte rg = 0;
             ushort data = 0;
             rtn = M2M_RTU.GET_Modbus_AI_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref data);
-            if (rtn == 0)
+            if (rtn == M2M_RTU.NOERROR)
             {
                 txtRemoteIOData.AppendText("AI ch0 Hex :" + data.ToString() + "\n");
                 // Same 12-bit scaling as the local read: 2048 gives 10.002 mA and 4095 gives
@@ -329,7 +329,7 @@ namespace RTU_CS_demo
             }
             else txtRemoteIOData.AppendText("AI ch0 Hex =" + data.ToString() + ", Error=" + rtn.ToString() + "\n");
             rtn = M2M_RTU.GET_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref data);
-            if (rtn == 0) txtRemoteIOData.AppendText("AO ch0 :" + data.ToString() + "\n"); else txtRemoteIOData.AppendText("AO ch0 =" + data.ToString() + ", Error=" + rtn.ToString() + "\n");
+            if (rtn == M2M_RTU.NOERROR) txtRemoteIOData.AppendText("AO ch0 :" + data.ToString() + "\n"); else txtRemoteIOData.AppendText("AO ch0 =" + data.ToString() + ", Error=" + rtn.ToString() + "\n");
 
             txtRemoteIOData.AppendText("----------\n");
         }
@@ -347,10 +347,10 @@ namespace RTU_CS_demo
 
             byte do_ch0 = 0;
             int rtn = M2M_RTU.GET_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, ref do_ch0);
-            if (rtn != 0) { MessageBox.Show("fails to read DO"); return; }
+            if (rtn != M2M_RTU.NOERROR) { MessageBox.Show("fails to read DO"); return; }
             if (do_ch0 == 0) do_ch0 = 1; else do_ch0 = 0;   //inverse
             rtn = M2M_RTU.WRITE_Modbus_DO_Channel(stationN, mb_name, mb_id, 0, do_ch0);
-            if (rtn == 0) MessageBox.Show("success to write DO as " + do_ch0.ToString() + "\nthe DO status will change later, because GPRS is slow...");
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write DO as " + do_ch0.ToString() + "\nthe DO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write DO");
 
         }
@@ -369,12 +369,12 @@ namespace RTU_CS_demo
             //get DOs from 0 ~ 6
             ulong do_date=0;
             int rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id,ref do_date);
-            if (rtn != 0) { MessageBox.Show("fails to read DO"); return; }
+            if (rtn != M2M_RTU.NOERROR) { MessageBox.Show("fails to read DO"); return; }
             // The whole DO mask is stepped as one binary number: 0b011 becomes 0b100, so repeated
             // clicks walk through the output patterns.
             do_date++;
             rtn = M2M_RTU.WRITE_Modbus_DO(stationN, mb_name, mb_id, do_date);
-            if (rtn == 0) MessageBox.Show("success to write DO as " + do_date.ToString() + "\nthe DO status will change later, because GPRS is slow...");
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write DO as " + do_date.ToString() + "\nthe DO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write DO");
 
         }
@@ -393,11 +393,11 @@ namespace RTU_CS_demo
 
             byte tp = 0, rg = 0;
             int rtn = M2M_RTU.GET_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ref tp, ref rg, ref ao_u16);
-            if (rtn != 0) { MessageBox.Show("fails to read AO_0"); return; }
+            if (rtn != M2M_RTU.NOERROR) { MessageBox.Show("fails to read AO_0"); return; }
             // ushort arithmetic wraps, so 65535 becomes 0.
             ao_u16++;
             rtn = M2M_RTU.WRITE_Modbus_AO_Channel(stationN, mb_name, mb_id, 0, ao_u16);
-            if (rtn == 0) MessageBox.Show("success to write AO_0 as " + ao_u16.ToString() + "\nthe AO status will change later, because GPRS is slow...");
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write AO_0 as " + ao_u16.ToString() + "\nthe AO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write AO_0");
         }
 
@@ -414,7 +414,7 @@ namespace RTU_CS_demo
 
             // This clears counter channel 0 only; other counters are untouched.
             int rtn = M2M_RTU.WRITE_Modbus_CountZero_Channel(stationN, mb_name, mb_id, 0);
-            if (rtn == 0) MessageBox.Show("success to write Counter_0 as 0\n change later, because GPRS is slow...");
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write Counter_0 as 0\n change later, because GPRS is slow...");
             else MessageBox.Show("fails to write Counter_0");
         }
 
