@@ -827,7 +827,7 @@ namespace DTU_Center
                     }
                     if (Model.bAICount > 0)
                     {
-                        int NumOfByte = (Model.bAICount << 1);
+                        int NumOfByte = Model.bAICount << 1;
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bAIData, 0, NumOfByte);
                         //buffer process for modbus AI
                         SetModbusAI(StaIndex, i);
@@ -835,7 +835,7 @@ namespace DTU_Center
                     }
                     if (Model.bAOCount > 0)
                     {
-                        int NumOfByte = (Model.bAOCount << 1);
+                        int NumOfByte = Model.bAOCount << 1;
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bAOData, 0, NumOfByte);
                         //buffer process for modbus AO
                         SetModbusAO(StaIndex, i);
@@ -843,7 +843,7 @@ namespace DTU_Center
                     }
                     if (Model.bCount > 0)
                     {
-                        int NumOfByte = (Model.bCount << 2);
+                        int NumOfByte = Model.bCount << 2;
                         Array.Copy(bData, iPacketIndex, RTDataTemp[i].bCountData, 0, NumOfByte);
                         //buffer process for modbus Counter
                         SetModbusCounter(StaIndex, i);
@@ -1209,17 +1209,17 @@ namespace DTU_Center
                         }
                         if (bMBInfoSizeTemp.bAICount > 0)
                         {
-                            NumOfByte = (bMBInfoSizeTemp.bAICount << 1);
+                            NumOfByte = bMBInfoSizeTemp.bAICount << 1;
                             iPacketIndex += NumOfByte;
                         }
                         if (bMBInfoSizeTemp.bAOCount > 0)
                         {
-                            NumOfByte = (bMBInfoSizeTemp.bAOCount << 1);
+                            NumOfByte = bMBInfoSizeTemp.bAOCount << 1;
                             iPacketIndex += NumOfByte;
                         }
                         if (bMBInfoSizeTemp.bCount > 0)
                         {
-                            NumOfByte = (bMBInfoSizeTemp.bCount << 2);
+                            NumOfByte = bMBInfoSizeTemp.bCount << 2;
                             iPacketIndex += NumOfByte;
                         }
                     }
