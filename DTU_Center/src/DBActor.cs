@@ -32,7 +32,7 @@ namespace DTU_Center
                 {
                     // The ",port" after the host and Network Library=DBMSSOCN make SqlClient
                     // connect over TCP/IP to that port.
-                    connStr = ("Data Source=" + Global.SqlIpAddr + "," + Global.SqlPortNumber + ";Network Library=DBMSSOCN;Initial Catalog=" + Global.SqlDbName + ";User ID=" + Global.SqlUserName + ";Password=" + Global.SqlPass);
+                    connStr = "Data Source=" + Global.SqlIpAddr + "," + Global.SqlPortNumber + ";Network Library=DBMSSOCN;Initial Catalog=" + Global.SqlDbName + ";User ID=" + Global.SqlUserName + ";Password=" + Global.SqlPass;
                     using (cnn = new SqlConnection(connStr))
                     {
                         cnn.Open();
@@ -41,7 +41,7 @@ namespace DTU_Center
                 }
                 if (sqlType == "mysql")
                 {
-                    connStr = ("server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName);
+                    connStr = "server=" + Global.SqlIpAddr + ";port=" + Global.SqlPortNumber + ";uid=" + Global.SqlUserName + ";pwd=" + Global.SqlPass + ";database=" + Global.SqlDbName;
                     using (conn = new MySqlConnection(connStr))
                     {
                         conn.Open();
@@ -66,7 +66,7 @@ namespace DTU_Center
             {
                 if (sqlType == "mssql")
                 {
-                    connStr = ("Data Source=" + Global.SqlIpAddrBackup + "," + Global.SqlPortNumberBackup + ";Network Library=DBMSSOCN;Initial Catalog=" + Global.SqlDbNameBackup + ";User ID=" + Global.SqlUserNameBackup + ";Password=" + Global.SqlPassBackup);
+                    connStr = "Data Source=" + Global.SqlIpAddrBackup + "," + Global.SqlPortNumberBackup + ";Network Library=DBMSSOCN;Initial Catalog=" + Global.SqlDbNameBackup + ";User ID=" + Global.SqlUserNameBackup + ";Password=" + Global.SqlPassBackup;
                     using (cnn = new SqlConnection(connStr))
                     {
                         cnn.Open();
@@ -75,7 +75,7 @@ namespace DTU_Center
                 }
                 if (sqlType == "mysql")
                 {
-                    connStr = ("server=" + Global.SqlIpAddrBackup + ";port=" + Global.SqlPortNumberBackup + ";uid=" + Global.SqlUserNameBackup + ";pwd=" + Global.SqlPassBackup + ";database=" + Global.SqlDbNameBackup);
+                    connStr = "server=" + Global.SqlIpAddrBackup + ";port=" + Global.SqlPortNumberBackup + ";uid=" + Global.SqlUserNameBackup + ";pwd=" + Global.SqlPassBackup + ";database=" + Global.SqlDbNameBackup;
                     using (conn = new MySqlConnection(connStr))
                     {
                         conn.Open();
@@ -223,10 +223,10 @@ namespace DTU_Center
                 // last mask keeps bit 31 from turning the value negative. For example, bytes 05 00
                 // 00 00 with bDICount 3 give "1,0,1". Bits at positions 32 and above read as 0.
                 temp =
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[0] & 255) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[1] << 8) & 65280) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[2] << 16) & 16711680) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[3] << 24) & 4278190080L));
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[0] & 0xFF) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[1] << 8) & 0xFF00) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[2] << 16) & 0xFF0000) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[3] << 24) & 0xFF000000L));
                 bDIData = null;
                 // Channel i is bit i of temp. Only the first bDICount bits are listed.
                 for (i = 0; i < bDICount; i++)
@@ -259,10 +259,10 @@ namespace DTU_Center
             {
                 // Digital outputs use the same 4-byte little-endian bit field as the inputs.
                 temp = (
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[0] & 255) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[1] << 8) & 65280) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[2] << 16) & 16711680) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[3] << 24) & 4278190080L)));
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[0] & 0xFF) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[1] << 8) & 0xFF00) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[2] << 16) & 0xFF0000) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[3] << 24) & 0xFF000000L)));
                 bDOData = null;
                 for (i = 0; i < bDOCount; i++)
                 {
@@ -298,8 +298,8 @@ namespace DTU_Center
                     // Each analog channel takes 2 bytes, low byte first, so it ranges from 0 to
                     // 65535 and is never negative. For example, bytes 34 12 give 4660.
                     temp =
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2] & 255) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2 + 1] << 8) & 65280));
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2] & 0xFF) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2 + 1] << 8) & 0xFF00));
                     if (i == 0)
                     {
                         if (bValid != 0)
@@ -331,8 +331,8 @@ namespace DTU_Center
                 {
                     // Analog outputs use the same 2-byte little-endian layout as the inputs.
                     temp =
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2] & 255) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2 + 1] << 8) & 65280));
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2] & 0xFF) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2 + 1] << 8) & 0xFF00));
 
                     if (i == 0)
                     {
@@ -366,10 +366,10 @@ namespace DTU_Center
                     // Each counter takes 4 bytes, low byte first. Because of the long literal, the
                     // sum is a long, so values up to 4294967295 stay positive.
                     temp = (
-                        (Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4] & 255) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4 + 1] << 8) & 65280) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4 + 2] << 16) & 16711680) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4 + 3] << 24) & 4278190080L));
+                        (Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4] & 0xFF) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4 + 1] << 8) & 0xFF00) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4 + 2] << 16) & 0xFF0000) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bCountData[i * 4 + 3] << 24) & 0xFF000000L));
                     if (i == 0)
                     {
                         if (bValid != 0)
@@ -489,10 +489,10 @@ namespace DTU_Center
             if (bDICount > 0)
             {
                 temp =
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[0] & 255) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[1] << 8) & 65280) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[2] << 16) & 16711680) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[3] << 24) & 4278190080L));
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[0] & 0xFF) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[1] << 8) & 0xFF00) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[2] << 16) & 0xFF0000) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDIData[3] << 24) & 0xFF000000L));
                 bDIData = null;
                 for (i = 0; i < bDICount; i++)
                 {
@@ -523,10 +523,10 @@ namespace DTU_Center
             if (bDOCount > 0)
             {
                 temp = (
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[0] & 255) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[1] << 8) & 65280) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[2] << 16) & 16711680) +
-                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[3] << 24) & 4278190080L)));
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[0] & 0xFF) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[1] << 8) & 0xFF00) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[2] << 16) & 0xFF0000) +
+                    ((Global.RTData[StaIndex].MBData[mb_n].bDOData[3] << 24) & 0xFF000000L)));
                 bDOData = null;
                 for (i = 0; i < bDOCount; i++)
                 {
@@ -560,8 +560,8 @@ namespace DTU_Center
                 for (i = 0; i < bAICount; i++)
                 {
                     temp =
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2] & 255) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2 + 1] << 8) & 65280));
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2] & 0xFF) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAIData[i * 2 + 1] << 8) & 0xFF00));
                     if (i == 0)
                     {
                         if (bValid != 0)
@@ -592,8 +592,8 @@ namespace DTU_Center
                 for (i = 0; i < bAOCount; i++)
                 {
                     temp =
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2] & 255) +
-                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2 + 1] << 8) & 65280));
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2] & 0xFF) +
+                        ((Global.RTData[StaIndex].MBData[mb_n].bAOData[i * 2 + 1] << 8) & 0xFF00));
 
                     if (i == 0)
                     {
@@ -649,15 +649,14 @@ namespace DTU_Center
                     try
                     {
                         cnn.Open();
-                        SqlCommand cmd = cnn.CreateCommand();
                         // SQL Server pages are 8 KB, so pages * 8 / 1024 gives MB. This is integer
                         // division, so 1000 pages give 7, not 7.8. Column 3 is UsedSpaceMB.
                         String sql = "SELECT t.NAME AS TableName,p.rows AS RowCounts, SUM(a.total_pages) * 8 /1024 AS TotalSpaceMB, SUM(a.used_pages) * 8 /1024 AS UsedSpaceMB, (SUM(a.total_pages) - SUM(a.used_pages)) * 8 /1024 AS UnusedSpaceMB FROM sys.tables t INNER JOIN sys.indexes i ON t.OBJECT_ID = i.object_id INNER JOIN sys.partitions p ON i.object_id = p.OBJECT_ID AND i.index_id = p.index_id INNER JOIN sys.allocation_units a ON p.partition_id = a.container_id LEFT OUTER JOIN sys.schemas s ON t.schema_id = s.schema_id WHERE t.NAME NOT LIKE 'dt%' AND t.is_ms_shipped = 0 AND i.OBJECT_ID > 255 GROUP BY t.Name, s.Name, p.Rows ORDER BY t.Name";
                         
                         
-                        SqlCommand delcmd = new SqlCommand(sql, cnn);
+                        SqlCommand cmd = new SqlCommand(sql, cnn);
 
-                        SqlDataReader dr = delcmd.ExecuteReader();
+                        SqlDataReader dr = cmd.ExecuteReader();
 
                         while (dr.Read())
                         {
@@ -769,7 +768,7 @@ namespace DTU_Center
                     // MySQL returns COUNT(*) as a 64-bit value, so it is unboxed as long first.
                     // Multiplying by 0.3 and casting truncates: 1000 rows give 300, and 3 rows
                     // give 0.
-                    int rowcount = (int)((int)((long)new MySqlCommand(sql, connection).ExecuteScalar()) * 0.3);
+                    int rowcount = (int)((long)new MySqlCommand(sql, connection).ExecuteScalar() * 0.3);
                     // ORDER BY date_time with LIMIT removes the oldest rows first.
                     sql = "DELETE FROM station_data_comm order by date_time limit " + rowcount.ToString();
 
@@ -781,7 +780,7 @@ namespace DTU_Center
                     cmd.ExecuteNonQuery();
 
                     sql = "SELECT COUNT(*) FROM station_data_modbus";
-                    rowcount = (int)((int)((long)new MySqlCommand(sql, connection).ExecuteScalar()) * 0.3);
+                    rowcount = (int)((long)new MySqlCommand(sql, connection).ExecuteScalar() * 0.3);
                     sql = "DELETE FROM station_data_modbus order by date_time limit " + rowcount.ToString();
 
                     cmd.CommandText = sql;
