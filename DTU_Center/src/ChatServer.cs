@@ -648,13 +648,13 @@ namespace DTU_Center
             byte[] DO_CNT = new byte[11];
             byte[] AI_CNT = new byte[11];
             byte[] AO_CNT = new byte[11];
-            byte[] DATA_CNT = new byte[11];
+            byte[] COUNTER_CNT = new byte[11];
             UInt16[] Option = new UInt16[11];
             byte[,] MBModuleName = new byte[11, 24];
             byte[,] AIType = new byte[11, 32];
             byte[,] AOType = new byte[11, 32];
-            byte[] reservd_1 = new byte[11];
-            byte[] reservd_2 = new byte[11];
+            byte[] AIDataFormat = new byte[11];
+            byte[] AODataFormat = new byte[11];
             if (actionID == 0)  //disconnect
             {
                 if (StaIndex < Global.strStoreDeviceList.Count)
@@ -673,7 +673,7 @@ namespace DTU_Center
                         DO_CNT[i] = 0;
                         AI_CNT[i] = 0;
                         AO_CNT[i] = 0;
-                        DATA_CNT[i] = 0;
+                        COUNTER_CNT[i] = 0;
                         Option[i] = 0;
                         for (j = 0; j < 24; ++j)
                         {
@@ -684,10 +684,10 @@ namespace DTU_Center
                             AIType[i, j] = 0;
                             AOType[i, j] = 0;
                         }
-                        reservd_1[i] = 0;
-                        reservd_2[i] = 0;
+                        AIDataFormat[i] = 0;
+                        AODataFormat[i] = 0;
                     }
-                    vc2net._SET_StationID_Total_Info((uint)StaIndex, uiStationID, 0, 0, tempData, uiStationNameLength, SlaveId, DO_CNT, DI_CNT, AO_CNT, AI_CNT, DATA_CNT, Option, MBModuleName, AOType, AIType, reservd_2, reservd_1);
+                    vc2net._SET_StationID_Total_Info((uint)StaIndex, uiStationID, 0, 0, tempData, uiStationNameLength, SlaveId, DO_CNT, DI_CNT, AO_CNT, AI_CNT, COUNTER_CNT, Option, MBModuleName, AOType, AIType, AODataFormat, AIDataFormat);
                 }
             }
             else    //connect
@@ -700,7 +700,7 @@ namespace DTU_Center
                     DO_CNT[i] = MBDataTemp[i].bDOCount;
                     AI_CNT[i] = MBDataTemp[i].bAICount;
                     AO_CNT[i] = MBDataTemp[i].bAOCount;
-                    DATA_CNT[i] = MBDataTemp[i].bCount;
+                    COUNTER_CNT[i] = MBDataTemp[i].bCount;
                     if (i == 0)
                     {
                         Option[i] = Global.RTData[StaIndex].usIsGPS;
@@ -712,15 +712,15 @@ namespace DTU_Center
                     OneD2TwoDBytes(MBModuleName, i, MBDataTemp[i].bMBModuleName, 20);
                     OneD2TwoDBytes(AIType, i, MBDataTemp[i].bAIType, 32);
                     OneD2TwoDBytes(AOType, i, MBDataTemp[i].bAOType, 32);
-                    reservd_1[i] = MBDataTemp[i].bAIDataFormat;
-                    reservd_2[i] = MBDataTemp[i].bAODataFormat;
+                    AIDataFormat[i] = MBDataTemp[i].bAIDataFormat;
+                    AODataFormat[i] = MBDataTemp[i].bAODataFormat;
                 }
 
                 tempData = System.Text.Encoding.Unicode.GetBytes(Global.strStoreDeviceList[StaIndex].aliasName);
                 uiStationNameLength = (UInt32)tempData.Length / 2;
                 vc2net._SET_StationID_Total_Info((UInt32)StaIndex, Global.RTData[StaIndex].usStationID, Global.RTData[StaIndex].bMBNum, Global.RTData[StaIndex].bModuleType,
-                                                 tempData, uiStationNameLength, SlaveId, DO_CNT, DI_CNT, AO_CNT, AI_CNT, DATA_CNT, Option, MBModuleName, AOType, AIType,
-                                                 reservd_2, reservd_1);
+                                                 tempData, uiStationNameLength, SlaveId, DO_CNT, DI_CNT, AO_CNT, AI_CNT, COUNTER_CNT, Option, MBModuleName, AOType, AIType,
+                                                 AODataFormat, AIDataFormat);
 
             }
         }
@@ -731,7 +731,7 @@ namespace DTU_Center
             Global.RTData[iStationIDIndex].usStationID = HeaderData.usStationID;
             Global.RTData[iStationIDIndex].bModuleType = HeaderData.bModuleType;
             Global.RTData[iStationIDIndex].bPriority = Convert.ToByte((HeaderData.bPriorityConMethod >> 4) & 0x0F);
-            switch (((HeaderData.bPriorityConMethod) & 0x0F))
+            switch (HeaderData.bPriorityConMethod & 0x0F)
             {
                 case 0:
                     Global.RTData[iStationIDIndex].linkMethod = "GPRS";
