@@ -27,11 +27,11 @@ namespace DTU_Center
                 using (StreamReader sr = new StreamReader(local_conf))
                 {
                     string contents = sr.ReadToEnd();
-                    char[] separator2 = { '\r', '\n' };
+                    char[] LineSeparator = { '\r', '\n' };
                     char[] VarSeparator = { '=' };
                     sr.Close();
                     String[] fileList = null;
-                    fileList = contents.Split(separator2, StringSplitOptions.RemoveEmptyEntries);
+                    fileList = contents.Split(LineSeparator, StringSplitOptions.RemoveEmptyEntries);
                     string val;
 
                     if (fileList.Length < 2 || !fileList[0].Equals("[RemoteFileAccess_CONFIG]"))
@@ -159,10 +159,10 @@ namespace DTU_Center
                 using (StreamReader sr = new StreamReader(remote_conf))
                 {
                     string contents = sr.ReadToEnd();
-                    char[] separator2 = { '\r', '\n' };
+                    char[] LineSeparator = { '\r', '\n' };
                     
                     sr.Close();
-                    fileList = contents.Split(separator2, StringSplitOptions.RemoveEmptyEntries);
+                    fileList = contents.Split(LineSeparator, StringSplitOptions.RemoveEmptyEntries);
 
                     if (fileList.Length < 2)
                     {
@@ -221,7 +221,7 @@ namespace DTU_Center
                         {
                             val = strLine.Split(VarSeparator)[1];
                             if (val != "")
-                                Global.SqlSizeLimit = Convert.ToInt32(strLine.Split(VarSeparator)[1]);
+                                Global.SqlSizeLimit = Convert.ToInt32(val);
                         }
                         else if (strLine.StartsWith("RE_HostIP="))
                         {
