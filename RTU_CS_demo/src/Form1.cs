@@ -31,11 +31,11 @@ namespace RTU_CS_demo
             // Each Modbus name sits in a fixed 24-byte slot, so entry n starts at byte n*24. For
             // example, n=2 reads bytes 48..71. If the array is shorter than (n+1)*24 bytes,
             // GetString throws ArgumentOutOfRangeException.
-            string a = System.Text.Encoding.Default.GetString(bSrc, n * M2M_RTU.MAX_MODBUS_MODULE_SIZE, M2M_RTU.MAX_MODBUS_MODULE_SIZE);
+            string name = System.Text.Encoding.Default.GetString(bSrc, n * M2M_RTU.MAX_MODBUS_MODULE_SIZE, M2M_RTU.MAX_MODBUS_MODULE_SIZE);
             // Names shorter than 24 bytes are NUL-padded, and Trim removes that padding from both
             // ends.
-            a = a.Trim(new char[1] { '\0' });
-            return a;
+            name = name.Trim('\0');
+            return name;
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace RTU_CS_demo
             string v_str = v0.ToString("X") + v1.ToString("X02");
             byte[] d_s = new byte[32];
             M2M_RTU.GetDllDate(d_s);
-            v_str = "V"+v_str + " " + System.Text.Encoding.Default.GetString(d_s).Trim(new char[1] { '\0' });
+            v_str = "V"+v_str + " " + System.Text.Encoding.Default.GetString(d_s).Trim('\0');
             return v_str;
         }
 
@@ -87,7 +87,7 @@ namespace RTU_CS_demo
                     txtInformation.AppendText("  device type = " + v_info.uiModule.ToString() + "\n");
                     // The station module name is decoded as UTF-16. The per-Modbus names in
                     // GetModbus_Module_Name use the system ANSI code page instead.
-                    string d_mn = System.Text.Encoding.Unicode.GetString(v_info.bModule_Name).Trim(new char[1] { '\0' });
+                    string d_mn = System.Text.Encoding.Unicode.GetString(v_info.bModule_Name).Trim('\0');
                     txtInformation.AppendText("  Module Name = " + d_mn + "\n");
                     txtInformation.AppendText("  Modbus Number = " + v_info.uiModbus_Num.ToString() + "\n");
                     // j indexes every per-Modbus array, so uiModbus_Num must not exceed their
@@ -113,7 +113,7 @@ namespace RTU_CS_demo
                     txtInformation.AppendText("----\n");
                     txtInformation.AppendText("!!!! cannot get Staintion Information !!!!, Error: " + rtn.ToString() + "\n");
                     txtInformation.AppendText("  device type = " + v_info.uiModule.ToString() + "\n");
-                    string d_mn = System.Text.Encoding.Unicode.GetString(v_info.bModule_Name).Trim(new char[1] { '\0' });
+                    string d_mn = System.Text.Encoding.Unicode.GetString(v_info.bModule_Name).Trim('\0');
                     txtInformation.AppendText("  Module Name = " + d_mn + "\n");
                     txtInformation.AppendText("  Modbus Number = " + v_info.uiModbus_Num.ToString() + "\n");
                     for (int j = 0; j < v_info.uiModbus_Num; j++)
@@ -218,8 +218,8 @@ namespace RTU_CS_demo
             rtn = M2M_RTU.GET_Modbus_GPS(stationN, mb_name, mb_id, gp_str);
             if (rtn == M2M_RTU.NOERROR)
             {
-                string v1 = System.Text.Encoding.Default.GetString(gp_str).Trim(new char[1] { '\0' });
-                txtIOData.AppendText("GPS :\n" + v1 + "\n");
+                string gps = System.Text.Encoding.Default.GetString(gp_str).Trim('\0');
+                txtIOData.AppendText("GPS :\n" + gps + "\n");
             }
             else
                 txtIOData.AppendText("GPS :Error = " + rtn.ToString() + "\n");
@@ -367,14 +367,14 @@ namespace RTU_CS_demo
             byte[] mb_name = System.Text.Encoding.Default.GetBytes(mb_name0);
 
             //get DOs from 0 ~ 6
-            ulong do_date=0;
-            int rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id,ref do_date);
+            ulong do_data=0;
+            int rtn = M2M_RTU.GET_Modbus_DO(stationN, mb_name, mb_id,ref do_data);
             if (rtn != M2M_RTU.NOERROR) { MessageBox.Show("fails to read DO"); return; }
             // The whole DO mask is stepped as one binary number: 0b011 becomes 0b100, so repeated
             // clicks walk through the output patterns.
-            do_date++;
-            rtn = M2M_RTU.WRITE_Modbus_DO(stationN, mb_name, mb_id, do_date);
-            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write DO as " + do_date.ToString() + "\nthe DO status will change later, because GPRS is slow...");
+            do_data++;
+            rtn = M2M_RTU.WRITE_Modbus_DO(stationN, mb_name, mb_id, do_data);
+            if (rtn == M2M_RTU.NOERROR) MessageBox.Show("success to write DO as " + do_data.ToString() + "\nthe DO status will change later, because GPRS is slow...");
             else MessageBox.Show("fails to write DO");
 
         }
