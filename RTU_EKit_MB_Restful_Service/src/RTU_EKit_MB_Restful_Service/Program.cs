@@ -296,7 +296,7 @@ namespace RTU_EKit_MB_Restful_Service
                         /////////////////////////////
                         if (cur_group != ((OPCinfo.uiStationID - 1) / M2M_RTU.max_station_per_page))
                             continue;
-                        k = (UInt32)(((OPCinfo.uiStationID - 1) % M2M_RTU.max_station_per_page));
+                        k = (OPCinfo.uiStationID - 1) % M2M_RTU.max_station_per_page;
                         grp_station_status[k] = true;
                         /////////////////////////////
                         if (cstation[i].station_info.online_flag == false)
@@ -311,8 +311,7 @@ namespace RTU_EKit_MB_Restful_Service
                         cstation[i].station_info.Modbus_Num = OPCinfo.uiModbus_Num;
                         for (j = 0; j < OPCinfo.uiModbus_Num; j++)
                         {
-                            String tmpName = GetModbus_Module_Name(OPCinfo.bModbus_Module_Name, (int)j);
-                            cstation[i].station_info.mod[j].Modbus_Name = tmpName;
+                            cstation[i].station_info.mod[j].Modbus_Name = GetModbus_Module_Name(OPCinfo.bModbus_Module_Name, (int)j);
                             byte[] mname = Encoding.Default.GetBytes(cstation[i].station_info.mod[j].Modbus_Name);
 
                             cstation[i].station_info.mod[j].Slave_ID = OPCinfo.bSlave_ID[j];
@@ -501,7 +500,7 @@ namespace RTU_EKit_MB_Restful_Service
                                     continue;
                                 if (cur_group != ((cstation[i].station_info.StationID - 1) / M2M_RTU.max_station_per_page))
                                     continue;
-                                k = (UInt32)(((cstation[i].station_info.StationID - 1) % M2M_RTU.max_station_per_page));
+                                k = (cstation[i].station_info.StationID - 1) % M2M_RTU.max_station_per_page;
 
                                 for (j = 0; j < cstation[i].station_info.Modbus_Num; j++)
                                 {
@@ -510,7 +509,7 @@ namespace RTU_EKit_MB_Restful_Service
                                         ////////////////////
                                         byte[] mname = Encoding.Default.GetBytes(cstation[i].station_info.mod[j].Modbus_Name);
                                         /////////////////
-                                        locationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + j * 64);
+                                        locationInfo = 0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + j * 64;
                                         if (M2M_RTU.GET_Modbus_DO(cstation[i].station_info.StationID,
                                                                        mname,
                                                                        cstation[i].station_info.mod[j].Slave_ID,
@@ -542,13 +541,13 @@ namespace RTU_EKit_MB_Restful_Service
                                     continue;
                                 if (cur_group != ((cstation[i].station_info.StationID - 1) / M2M_RTU.max_station_per_page))
                                     continue;
-                                k = (UInt32)(((cstation[i].station_info.StationID - 1) % M2M_RTU.max_station_per_page));
+                                k = (cstation[i].station_info.StationID - 1) % M2M_RTU.max_station_per_page;
 
                                 for (j = 0; j < cstation[i].station_info.Modbus_Num; j++)
                                 {
                                     if (cstation[i].station_info.mod[j].AO_Num > 0)
                                     {
-                                        locationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + j * 64);
+                                        locationInfo = 0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + j * 64;
                                         ////////////////////
                                         byte[] mname = Encoding.Default.GetBytes(cstation[i].station_info.mod[j].Modbus_Name);
                                         /////////////////
@@ -614,7 +613,7 @@ namespace RTU_EKit_MB_Restful_Service
                                 continue;
                             if (cur_group != ((cstation[j].station_info.StationID - 1) / M2M_RTU.max_station_per_page))
                                 continue;
-                            k = (UInt32)(((cstation[j].station_info.StationID - 1) % M2M_RTU.max_station_per_page));
+                            k = (cstation[j].station_info.StationID - 1) % M2M_RTU.max_station_per_page;
 
                             for (l = 0; l < cstation[j].station_info.Modbus_Num; l++)
                             {
@@ -623,7 +622,7 @@ namespace RTU_EKit_MB_Restful_Service
                                     ////////////////////
                                     byte[] mname = Encoding.Default.GetBytes(cstation[j].station_info.mod[l].Modbus_Name);
                                     /////////////////
-                                    LocationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + l * 64);
+                                    LocationInfo = 0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + l * 64;
                                     if (((LocationInfo <= sa) &&
                                          ((LocationInfo + cstation[j].station_info.mod[l].AO_Num) >= sa)) ||
                                         ((LocationInfo >= sa) &&
@@ -634,7 +633,7 @@ namespace RTU_EKit_MB_Restful_Service
                                             {
                                                 if ((LocationInfo + z) == (sa + v))
                                                 {
-                                                    usValue = (UInt16)(e.Data.B[v]);
+                                                    usValue = e.Data.B[v];
                                                     iRet = M2M_RTU.WRITE_Modbus_AO_Channel(cstation[j].station_info.StationID,
                                                                                            mname,
                                                                                            cstation[j].station_info.mod[l].Slave_ID,
@@ -658,7 +657,7 @@ namespace RTU_EKit_MB_Restful_Service
                                 continue;
                             if (cur_group != ((cstation[j].station_info.StationID - 1) / M2M_RTU.max_station_per_page))
                                 continue;
-                            k = (UInt32)(((cstation[j].station_info.StationID - 1) % M2M_RTU.max_station_per_page));
+                            k = (cstation[j].station_info.StationID - 1) % M2M_RTU.max_station_per_page;
 
                             for (l = 0; l < cstation[j].station_info.Modbus_Num; l++)
                             {
@@ -667,7 +666,7 @@ namespace RTU_EKit_MB_Restful_Service
                                     ////////////////////
                                     byte[] mname = Encoding.Default.GetBytes(cstation[j].station_info.mod[l].Modbus_Name);
                                     /////////////////
-                                    LocationInfo = (UInt32)(0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + l * 64);
+                                    LocationInfo = 0x3E8 + k * M2M_RTU.MODBUS_DEVICE_MAX_SIZE * 64 + l * 64;
                                     if (((LocationInfo <= sa) &&
                                          ((LocationInfo + cstation[j].station_info.mod[l].DO_Num) >= sa)) ||
                                         ((LocationInfo >= sa) &&
